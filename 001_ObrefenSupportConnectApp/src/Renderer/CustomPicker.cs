@@ -1,0 +1,26 @@
+namespace Obrefen.Support.ConnectApp.Renderer
+{
+    using Xamarin.Forms;
+
+    public class CustomPicker : Picker
+    {
+        /// <summary>
+        /// Holds an image name or path; empty string means no image.
+        /// </summary>
+        public static readonly BindableProperty ImageProperty =
+           BindableProperty.Create(
+               "Image",
+               typeof(string),
+               typeof(CustomPicker),
+               string.Empty);
+
+        /// <summary>
+        /// Read by a platform renderer; the Picker itself ignores it.
+        /// </summary>
+        public string Image
+        {
+            get { return (string)GetValue(ImageProperty); }
+            set { SetValue(ImageProperty, value); }
+        }
+    }
+}

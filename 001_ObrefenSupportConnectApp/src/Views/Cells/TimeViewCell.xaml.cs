@@ -1,0 +1,14 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace Obrefen.Support.ConnectApp.Views.Cells
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class TimeViewCell : ViewCell
+    {
+        public TimeViewCell()
+        {
+            InitializeComponent();
+        }
+    }
+}

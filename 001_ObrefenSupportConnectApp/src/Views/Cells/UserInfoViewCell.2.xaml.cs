@@ -1,0 +1,386 @@
+using System;
+
+using Rg.Plugins.Popup.Extensions;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+using Obrefen.Support.ConnectApp.Helpers;
+using Obrefen.Support.ConnectApp.Helpers.Enums;
+using Obrefen.Support.ConnectApp.Interface;
+using Obrefen.Support.ConnectApp.Service.Contracts;
+using Obrefen.Support.ConnectApp.Views.Popups;
+using Obrefen.Support.ConnectApp.ViewModels;
+
+namespace Obrefen.Support.ConnectApp.Views.Cells
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class UserInfoViewCell : ViewCell, ILiveAgentStatusListener
+    {
+        UserViewModel UserViewModel;
+        ISettings _settings;
+
+        Grid UserViewCell;
+        Label UserNameLbl;
+        Entry UserName;
+        Label UserNameError;
+        Label PhoneNumberLbl;
+        Entry PhoneNumber;
+        Label PhoneNumberError;
+        Label EmailLbl;
+        Entry EmailId;
+        Label EmailError;
+        Label SerialNumLbl;
+        Entry ProductSerialNo;
+        Label ProductSerialNoError;
+        Label ModelLbl;
+        Label ModelNo;
+        Label ModelNoError;
+        Label ProbStmtLbl;
+        Entry ProblemStatement;
+        Label ProblemStatementErr;
+        StackLayout stackSendButton;
+        Button SubmitButton;
+        Label Test;
+
+        public UserInfoViewCell()
+        {
+            InitializeComponent();
+            _settings = TinyIoCContainer.Current.Resolve<ISettings>();
+            // BindingContext is usually still null here, so this field stays null until
+            // reassigned; handlers that cast BindingContext directly read the live context
+            // instead.
+            UserViewModel = BindingContext as UserViewModel;
+        }
+
+        void InitializeComponent()
+        {
+            UserViewCell = new Grid
+            {
+                FlowDirection = FlowDirection.LeftToRight,
+                VerticalOptions = LayoutOptions.Start,
+                RotationY = 180,
+                RotationX = 180,
+                Margin = new Thickness(0, 0, 0, 0),
+                Padding = new Thickness(0)
+            };
+
+            var rowHeights = new[]
+            {
+                new GridLength(16), GridLength.Auto, GridLength.Auto,
+                new GridLength(16), GridLength.Auto, GridLength.Auto,
+                new GridLength(16), GridLength.Auto, GridLength.Auto,
+                new GridLength(16), new GridLength(40), GridLength.Auto, GridLength.Auto,
+                new GridLength(16), GridLength.Auto, GridLength.Auto,
+                new GridLength(16), GridLength.Auto, GridLength.Auto,
+                new GridLength(1, GridUnitType.Star), new GridLength(1, GridUnitType.Star), new GridLength(2, GridUnitType.Star)
+            };
+            foreach (var height in rowHeights)
+                UserViewCell.RowDefinitions.Add(new RowDefinition { Height = height });
+            UserViewCell.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
+
+            // Name
+            UserNameLbl = CreateRequiredLabel("NameLblTxt", 13);
+            AddToGrid(UserNameLbl, 0);
+
+            UserName = CreateFormEntry();
+            UserName.VerticalOptions = LayoutOptions.CenterAndExpand;
+            UserName.SetBinding(Entry.TextProperty, "UserName");
+            UserName.TextChanged += Handle_TextChanged;
+            UserName.Unfocused += Handle_Unfocused;
+            AddToGrid(UserName, 1);
+
+            UserNameError = CreateErrorLabel("Required", false);
+            AddToGrid(UserNameError, 2);
+
+            // Phone number
+            PhoneNumberLbl = CreateRequiredLabel("PhoneNumLblTxt", 13);
+            AddToGrid(PhoneNumberLbl, 3);
+
+            PhoneNumber = CreateFormEntry();
+            PhoneNumber.MaxLength = 20;
+            PhoneNumber.Keyboard = Keyboard.Telephone;
+            AddToGrid(PhoneNumber, 4);
+
+            PhoneNumberError = CreateErrorLabel("Invalid", false);
+            AddToGrid(PhoneNumberError, 5);
+
+            // E-mail
+            EmailLbl = CreateRequiredLabel("EmailLblTxt", 13);
+            AddToGrid(EmailLbl, 6);
+
+            EmailId = CreateFormEntry();
+            EmailId.SetBinding(Entry.TextProperty, "EmailId");
+            AddToGrid(EmailId, 7);
+
+            EmailError = CreateErrorLabel("Required", false);
+            AddToGrid(EmailError, 8);
+
+            // Serial number
+            SerialNumLbl = CreateRequiredLabel("SerialNumLblTxt", 13);
+            AddToGrid(SerialNumLbl, 9);
+
+            ProductSerialNo = CreateFormEntry();
+            ProductSerialNo.SetBinding(Entry.TextProperty, "ProductSerialNo");
+            ProductSerialNo.Unfocused += Handle_ProductSrlUnfocused;
+            AddToGrid(ProductSerialNo, 10);
+
+            ProductSerialNoError = CreateErrorLabel(null, true);
+            ProductSerialNoError.HeightRequest = 48;
+            AddToGrid(ProductSerialNoError, 11);
+
+            var infoImage = new Image
+            {
+                Source = "InfoIcon.png",
+                Margin = new Thickness(12, -7, 0, 0),
+                HorizontalOptions = LayoutOptions.Start
+            };
+            var infoImageTap = new TapGestureRecognizer();
+            infoImageTap.Tapped += OnTapGestureRecognizerTapped;
+            infoImage.GestureRecognizers.Add(infoImageTap);
+            AddToGrid(infoImage, 12);
+
+            var findSerialNoLabel = new Label
+            {
+                Margin = new Thickness(32, -7, 0, 0),
+                TextColor = Color.FromRgb(25, 109, 200)
+            };
+            findSerialNoLabel.SetBinding(Label.TextProperty, new Binding("[FindSerialNumLblTxt]", source: Translator.Instance));
+            var findSerialNoTap = new TapGestureRecognizer();
+            findSerialNoTap.Tapped += OnTapGestureRecognizerTapped;
+            findSerialNoLabel.GestureRecognizers.Add(findSerialNoTap);
+            AddToGrid(findSerialNoLabel, 12);
+
+            // Model
+            ModelLbl = CreateRequiredLabel("ModelNumLblTxt", 14);
+            AddToGrid(ModelLbl, 13);
+
+            var modelFrame = new Frame
+            {
+                HasShadow = false,
+                HeightRequest = 30,
+                Padding = PlatformValue(new Thickness(5, 0, 0, 0), new Thickness(15, 0, 0, 0)),
+                BackgroundColor = PlatformValue(Resource<Color>("WhiteColor"), Resource<Color>("LightGrey"))
+            };
+            var modelFrameTap = new TapGestureRecognizer();
+            modelFrameTap.Tapped += OnFrameTapGestureRecognizerTapped;
+            modelFrame.GestureRecognizers.Add(modelFrameTap);
+
+            var modelStack = new StackLayout
+            {
+                Orientation = StackOrientation.Vertical,
+                VerticalOptions = LayoutOptions.Center,
+                HorizontalOptions = LayoutOptions.FillAndExpand
+            };
+            ModelNo = new Label
+            {
+                TextColor = Color.Black,
+                LineBreakMode = LineBreakMode.NoWrap
+            };
+            ModelNo.SetBinding(Label.TextProperty, "ModelNoValue");
+            modelStack.Children.Add(ModelNo);
+            modelStack.Children.Add(new BoxView
+            {
+                BackgroundColor = Resource<Color>("DarkGrey"),
+                HeightRequest = PlatformValue(0d, 1d)
+            });
+            modelFrame.Content = modelStack;
+            AddToGrid(modelFrame, 14);
+
+            ModelNoError = CreateErrorLabel("Required", false);
+            ModelNoError.HeightRequest = 15;
+            AddToGrid(ModelNoError, 15);
+
+            // Problem statement
+            ProbStmtLbl = CreateRequiredLabel("ProbStatementLblTxt", 14);
+            AddToGrid(ProbStmtLbl, 16);
+
+            ProblemStatement = CreateFormEntry();
+            ProblemStatement.SetBinding(Entry.TextProperty, "ProblemStatement");
+            AddToGrid(ProblemStatement, 17);
+
+            ProblemStatementErr = CreateErrorLabel("Required", false);
+            AddToGrid(ProblemStatementErr, 18);
+
+            // Send button
+            stackSendButton = new StackLayout
+            {
+                VerticalOptions = LayoutOptions.FillAndExpand,
+                HorizontalOptions = LayoutOptions.FillAndExpand,
+                Margin = new Thickness(0, 30, 0, 0),
+                Padding = Device.Idiom == TargetIdiom.Tablet ? new Thickness(80, 20, 80, 0) : new Thickness(15, 0, 15, 0)
+            };
+            Grid.SetRow(stackSendButton, 19);
+            Grid.SetRowSpan(stackSendButton, 2);
+
+            SubmitButton = new Button
+            {
+                BackgroundColor = Color.FromRgb(39, 128, 14),
+                TextColor = Color.White
+            };
+            SubmitButton.SetBinding(Button.TextProperty, new Binding("[SendBtnTxt]", source: Translator.Instance));
+            SubmitButton.SetBinding(Button.CommandProperty, "OnSendUserFormCommand");
+            SubmitButton.Clicked += OnSendClicked;
+            Grid.SetColumn(SubmitButton, 0);
+            stackSendButton.Children.Add(SubmitButton);
+            UserViewCell.Children.Add(stackSendButton);
+
+            var testStack = new StackLayout
+            {
+                VerticalOptions = LayoutOptions.FillAndExpand,
+                HorizontalOptions = LayoutOptions.FillAndExpand,
+                Margin = new Thickness(0, 30, 0, 0)
+            };
+            Grid.SetRow(testStack, 20);
+            Test = new Label
+            {
+                IsVisible = false,
+                LineHeight = 40
+            };
+            testStack.Children.Add(Test);
+            UserViewCell.Children.Add(testStack);
+
+            View = UserViewCell;
+        }
+
+        /// <summary>
+        /// Every form view sits in the single column; row indexes must match the rowHeights table,
+        /// where row 10 is fixed at 40 for the serial entry.
+        /// </summary>
+        void AddToGrid(View view, int row)
+        {
+            Grid.SetRow(view, row);
+            Grid.SetColumn(view, 0);
+            UserViewCell.Children.Add(view);
+        }
+
+        static Label CreateRequiredLabel(string textKey, double fontSize)
+        {
+            var captionSpan = new Span
+            {
+                FontSize = fontSize,
+                TextColor = Color.Gray
+            };
+            captionSpan.SetBinding(Span.TextProperty, new Binding("[" + textKey + "]", source: Translator.Instance));
+
+            var formattedText = new FormattedString();
+            formattedText.Spans.Add(captionSpan);
+            formattedText.Spans.Add(new Span { Text = "*", TextColor = Color.Red });
+
+            return new Label
+            {
+                Margin = new Thickness(15, 0, 0, 0),
+                IsVisible = true,
+                TextColor = Color.Red,
+                FormattedText = formattedText
+            };
+        }
+
+        static Label CreateErrorLabel(string text, bool isVisible)
+        {
+            return new Label
+            {
+                FontSize = 13,
+                Margin = Resource<Thickness>("PaddingFormErrorStyle"),
+                Text = text,
+                IsVisible = isVisible,
+                TextColor = Color.Red
+            };
+        }
+
+        static Entry CreateFormEntry()
+        {
+            return new Entry { Margin = Resource<Thickness>("PaddingFormEntryStyle") };
+        }
+
+        static T Resource<T>(string key)
+        {
+            // Throws KeyNotFoundException when the key is missing from Application resources, and
+            // InvalidCastException when the stored type differs from T.
+            return (T)Application.Current.Resources[key];
+        }
+
+        /// <summary>
+        /// Any platform other than iOS or Android gets default(T), so padding becomes zero, the
+        /// divider height 0 and the frame colour transparent black.
+        /// </summary>
+        static T PlatformValue<T>(T iOS, T android)
+        {
+            switch (Device.RuntimePlatform)
+            {
+                case Device.iOS:
+                    return iOS;
+                case Device.Android:
+                    return android;
+                default:
+                    // Device.RuntimePlatform is compared as a string, so UWP and others land here.
+                    return default(T);
+            }
+        }
+
+        /// <summary>
+        /// Leaving the name field passes its raw text to SetDebugMode, which may be null.
+        /// </summary>
+        void Handle_Unfocused(object sender, FocusEventArgs e)
+        {
+            ((UserViewModel)BindingContext).SetDebugMode(UserName.Text);
+        }
+
+        /// <summary>
+        /// The model lookup runs on every loss of focus, even when the serial number has not
+        /// changed.
+        /// </summary>
+        void Handle_ProductSrlUnfocused(object sender, FocusEventArgs e)
+        {
+            ((UserViewModel)BindingContext).GetPrinterInfo();
+        }
+        async void OnSendClicked(object sender, EventArgs e)
+        {
+            AnalyticsPage.TrackEvent("Clicked on Send Form Button in " + nameof(SupportShortForm));
+            ((UserViewModel)BindingContext).IsBusy = true;
+            // SupportShortForm.Instance may be null when that page is not alive; AssignValues is
+            // skipped then and GetFormValues reads whatever the view model already holds.
+            Obrefen.Support.ConnectApp.Views.SupportShortForm cf = Obrefen.Support.ConnectApp.Views.SupportShortForm.Instance;
+
+            if (cf != null)
+                await cf.AssignValues();
+
+            UserViewModel vm = (UserViewModel)BindingContext;
+            var userDTO = vm.GetFormValues();
+
+            var type = DataAccessService.GetLoginType();
+            await vm.OnSendUserForm(userDTO, type);
+
+            // FormStatus is set to Submitted once OnSendUserForm returns, whatever its result; an
+            // exception from the send leaves IsBusy true and the status unchanged.
+            _settings.FormStatus = (int)FormStatus.Submitted;
+            UserViewModel.IsBusy = false;
+        }
+
+        public void UpdateStatus(LiveAgentStatus status)
+        {
+            ((UserViewModel)BindingContext).AgentStatus = status;
+        }
+
+        void OnTapGestureRecognizerTapped(object sender, EventArgs args)
+        {
+            View.Navigation.PushPopupAsync(new FindSerialNoPopUpView(), true);
+        }
+        void OnFrameTapGestureRecognizerTapped(object sender, EventArgs args)
+        {
+            UserViewModel.OnFindSerialNoCommand.Execute();
+        }
+        void Handle_TextChanged(object sender, TextChangedEventArgs e)
+        {
+            // An empty name hides the validation message; a null name falls through to NameCheck.
+            if (string.Equals(UserViewModel.UserName, string.Empty))
+            {
+                UserViewModel.ShowHideNameValidMsg = false;
+            }
+            else
+            {
+                // The message shows whenever NameCheck returns true, so NameCheck answers "is
+                // invalid" rather than "is valid".
+                UserViewModel.ShowHideNameValidMsg = RESTHelper.NameCheck(((UserViewModel)BindingContext).UserName);
+            }
+        }
+    }
+}

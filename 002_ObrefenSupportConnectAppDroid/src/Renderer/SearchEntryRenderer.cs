@@ -1,0 +1,31 @@
+using Android.Content;
+using Android.Graphics;
+using Android.Graphics.Drawables;
+using Android.Text;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+using A = Android;
+
+namespace Obrefen.Support.ConnectApp.Droid.Renderer
+{
+    /// <summary>
+    /// Search box entry with a transparent background and no keyboard suggestions.
+    /// </summary>
+    public class SearchEntryRenderer : EntryRenderer
+    {
+        protected override void OnElementChanged(ElementChangedEventArgs<Entry> e)
+        {
+            base.OnElementChanged(e);
+                        
+            if (Control != null)
+            {
+                var gd = new GradientDrawable();
+                gd.SetColor((int)A.Graphics.Color.Transparent);
+                Control.SetBackgroundDrawable(gd);
+                // Sets only the no-suggestions flag as raw input type, leaving keyboard layout
+                // unchanged.
+                Control.SetRawInputType(A.Text.InputTypes.TextFlagNoSuggestions);
+            }
+        }
+    }
+}
