@@ -1,8 +1,6 @@
 using Autofac;
-using Obrefen.Support.ConnectApp.Content.Views;
 using Obrefen.Support.ConnectApp.Interface;
 using Obrefen.Support.ConnectApp.Models;
-using Obrefen.Support.ConnectApp.Models.Constants;
 using Obrefen.Support.ConnectApp.Resources;
 using Obrefen.Support.ConnectApp.Services;
 using Obrefen.Support.ConnectApp.Services.Authentication;
@@ -29,7 +27,7 @@ namespace Obrefen.Support.ConnectApp
         public static IContainer Container { get; set; }
 
         private LocaleInfo currentLocale;
-        public static LogLevel LogLevel { get; set; } = LogLevel.Error;
+        public static Microsoft.AppCenter.LogLevel LogLevel { get; set; } = Microsoft.AppCenter.LogLevel.Error;
         public static IUserDialogs Dialogs { get; set; } = UserDialogs.Instance;
 
         public App()

@@ -1,15 +1,5 @@
 namespace Obrefen.Support.ConnectApp.Models
 {
-    /// <summary>
-    /// Identifies the chosen menu entry. Reordering the members changes their underlying integer
-    /// values.
-    /// </summary>
-    public enum MenuItemType
-    {
-        HowToUse,
-        GetSupport
-    }
-
     public class HomeMenuItem
     {
         public MenuItemType Id { get; set; }

@@ -67,7 +67,7 @@ namespace Obrefen.Support.ConnectApp.Services
         /// <returns></returns>
         public async Task<DecisionTree> AddDecisionTrees()
         {
-            App.Container.Resolve<ITwilioChatSvc>().GetSessionToken();
+            App.Container.Resolve<ITwilioChatSvc>().GetSessionToken(string.Empty);
             DecisionTree DecisionTreeResponse = new DecisionTree();
             DateTime start = DateTime.Now;
             string result = "";
@@ -113,7 +113,7 @@ namespace Obrefen.Support.ConnectApp.Services
                             NextRefreshTime = DateTime.Now + new TimeSpan(0, 30, 0);
                         }
                     }
-                    if (App.LogLevel == LogLevel.Debug)
+                    if (App.LogLevel == Microsoft.AppCenter.LogLevel.Debug)
                     {
                         Analytics.TrackEvent("HomePage Data", new Dictionary<string, string>
                         {

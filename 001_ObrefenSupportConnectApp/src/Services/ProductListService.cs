@@ -8,7 +8,6 @@ using System.Threading.Tasks;
 using Obrefen.Support.ConnectApp.Helpers;
 using Obrefen.Support.ConnectApp.Interface;
 using Obrefen.Support.ConnectApp.Models;
-using Obrefen.Support.ConnectApp.Utils.Tracker.Interface;
 using Xamarin.Forms;
 using Microsoft.AppCenter.Crashes;
 

@@ -8,7 +8,6 @@ using Xamarin.Forms;
 using Obrefen.Support.ConnectApp.Helpers;
 using Obrefen.Support.ConnectApp.Interface;
 using Obrefen.Support.ConnectApp.Models;
-using Obrefen.Support.ConnectApp.Utils.Tracker.Interface;
 using Microsoft.AppCenter.Crashes;
 
 namespace Obrefen.Support.ConnectApp.Services

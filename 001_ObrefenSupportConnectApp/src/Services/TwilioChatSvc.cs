@@ -293,7 +293,7 @@ namespace Obrefen.Support.ConnectApp.Services
 
             // This runs only on a fresh fetch. When a cached token is returned early, these
             // initializers are skipped.
-            _dependencyService.Resolve<ITwilioVideoChat>().Initialize(SessionResponse?.token, true, true);
+            _dependencyService.Resolve<ITwilioVideoChat>().Initialize(SessionResponse?.token, true, true, false);
             _dependencyService.Resolve<ITwilioAudioCall>().Initialize(SessionResponse?.audioToken, true);
             return SessionResponse?.token;
         }

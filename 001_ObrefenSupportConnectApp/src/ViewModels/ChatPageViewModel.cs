@@ -43,6 +43,9 @@ namespace Obrefen.Support.ConnectApp.ViewModels
         private bool _isRecordAudio;
         private string _textToSend;
         private string _snackText;
+        private Color _snackBarTextColor;
+        private Color _snackBarBGColor;
+        private Color _inputBarBackgroundColor;
         private bool _isImageVisible;
         private bool _isVideoProgressThreeDotsVisible;
         private string _sharedAssetUrl;

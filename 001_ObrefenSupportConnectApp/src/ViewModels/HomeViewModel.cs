@@ -34,6 +34,7 @@ namespace Obrefen.Support.ConnectApp.ViewModels
         private string profileUserName;
         private bool isMenuVisible;
         private double navigationDrawerWidth;
+        private Color navigationDrawerBackgroundColor;
         string userInput;
 
         ObservableCollection<DecisionTreeDetails> decisionTreeList;

@@ -11,11 +11,9 @@ using System.Windows.Input;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Obrefen.Support.ConnectApp.Config;
-using Obrefen.Support.ConnectApp.Config.Manager;
 using Obrefen.Support.ConnectApp.Interface;
 using Obrefen.Support.ConnectApp.Models;
 using Obrefen.Support.ConnectApp.Resources;
-using Obrefen.Support.ConnectApp.Utility;
 
 namespace Obrefen.Support.ConnectApp.ViewModels
 {
@@ -287,6 +285,7 @@ namespace Obrefen.Support.ConnectApp.ViewModels
             }
         }
 
+        private Color _backGroundColor;
         public Color backGroundColor
         {
             get

@@ -10,7 +10,6 @@ using Obrefen.Support.ConnectApp.Helpers;
 using Devices = Xamarin.Forms.Device;
 using AppResource = Obrefen.Support.ConnectApp.Resources.AppResources;
 using Obrefen.Support.ConnectApp.Resources;
-using Obrefen.Support.ConnectApp.Plugins;
 using Plugin.Connectivity;
 using Obrefen.Support.ConnectApp.UserControls;
 using Obrefen.Support.ConnectApp.Controls;

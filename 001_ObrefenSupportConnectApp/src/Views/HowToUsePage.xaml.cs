@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Obrefen.Support.ConnectApp.Resources;
-using Obrefen.Support.ConnectApp.Utility;
 using Obrefen.Support.ConnectApp.ViewModels;
 using Obrefen.Support.ConnectApp.UserControls;
 

@@ -8,7 +8,7 @@ namespace Obrefen.Support.ConnectApp.Views
     {
         private Xamarin.Forms.INavigation inavigation;
         private System.Action Navigate { get; set; }
-        public InAppBrowserPage(string url, Xamarin.Forms.INavigation navigation, System.Action action)
+        public InAppBrowserPage(string url, Xamarin.Forms.INavigation navigation, System.Action action = null)
         {
             InitializeComponent();
             // The match ignores case, so ".PDF" links also open through the online document

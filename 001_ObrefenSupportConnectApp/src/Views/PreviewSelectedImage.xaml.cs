@@ -1,6 +1,5 @@
 using System;
 
-using Plugin.Media;
 
 using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;

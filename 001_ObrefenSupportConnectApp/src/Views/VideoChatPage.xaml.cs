@@ -2,8 +2,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Obrefen.Support.ConnectApp.ViewModels;
 using Obrefen.Support.ConnectApp.Interface;
-using Obrefen.Support.ConnectApp.Extensions;
-using TinyIoC;
 using Autofac;
 
 namespace Obrefen.Support.ConnectApp.Views

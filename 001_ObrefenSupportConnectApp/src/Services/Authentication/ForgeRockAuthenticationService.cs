@@ -4,13 +4,13 @@ using System.Linq;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
 using Obrefen.Support.ConnectApp.Interface;
+using Obrefen.Support.ConnectApp.Models;
 using Obrefen.Support.ConnectApp.ViewModels;
 using Xamarin.Auth;
 using Xamarin.Auth.Presenters;
 using Plugin.Connectivity;
 using Obrefen.Support.ConnectApp.Services.Helpers;
 using Obrefen.Support.ConnectApp.Helpers;
-using Obrefen.Support.ConnectApp.Pages;
 using Xamarin.Forms;
 using Xamarin.Essentials;
 

@@ -1,23 +1,12 @@
-using System;
-
-using Rg.Plugins.Popup.Extensions;
 using Xamarin.Forms;
-using Xamarin.Forms.Xaml;
 using Obrefen.Support.ConnectApp.Helpers;
-using Obrefen.Support.ConnectApp.Helpers.Enums;
 using Obrefen.Support.ConnectApp.Interface;
-using Obrefen.Support.ConnectApp.Service.Contracts;
-using Obrefen.Support.ConnectApp.Views.Popups;
 using Obrefen.Support.ConnectApp.ViewModels;
 
 namespace Obrefen.Support.ConnectApp.Views.Cells
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class UserInfoViewCell : ViewCell, ILiveAgentStatusListener
     {
-        UserViewModel UserViewModel;
-        ISettings _settings;
-
         Grid UserViewCell;
         Label UserNameLbl;
         Entry UserName;
@@ -40,16 +29,6 @@ namespace Obrefen.Support.ConnectApp.Views.Cells
         StackLayout stackSendButton;
         Button SubmitButton;
         Label Test;
-
-        public UserInfoViewCell()
-        {
-            InitializeComponent();
-            _settings = TinyIoCContainer.Current.Resolve<ISettings>();
-            // BindingContext is usually still null here, so this field stays null until
-            // reassigned; handlers that cast BindingContext directly read the live context
-            // instead.
-            UserViewModel = BindingContext as UserViewModel;
-        }
 
         void InitializeComponent()
         {
@@ -294,8 +273,10 @@ namespace Obrefen.Support.ConnectApp.Views.Cells
         static T Resource<T>(string key)
         {
             // Throws KeyNotFoundException when the key is missing from Application resources, and
-            // InvalidCastException when the stored type differs from T.
-            return (T)Application.Current.Resources[key];
+            // InvalidCastException when the stored type differs from T; an OnPlatform<T> resource
+            // gives its value for this platform.
+            var value = Application.Current.Resources[key];
+            return value is OnPlatform<T> onPlatform ? (T)onPlatform : (T)value;
         }
 
         /// <summary>
@@ -313,73 +294,6 @@ namespace Obrefen.Support.ConnectApp.Views.Cells
                 default:
                     // Device.RuntimePlatform is compared as a string, so UWP and others land here.
                     return default(T);
-            }
-        }
-
-        /// <summary>
-        /// Leaving the name field passes its raw text to SetDebugMode, which may be null.
-        /// </summary>
-        void Handle_Unfocused(object sender, FocusEventArgs e)
-        {
-            ((UserViewModel)BindingContext).SetDebugMode(UserName.Text);
-        }
-
-        /// <summary>
-        /// The model lookup runs on every loss of focus, even when the serial number has not
-        /// changed.
-        /// </summary>
-        void Handle_ProductSrlUnfocused(object sender, FocusEventArgs e)
-        {
-            ((UserViewModel)BindingContext).GetPrinterInfo();
-        }
-        async void OnSendClicked(object sender, EventArgs e)
-        {
-            AnalyticsPage.TrackEvent("Clicked on Send Form Button in " + nameof(SupportShortForm));
-            ((UserViewModel)BindingContext).IsBusy = true;
-            // SupportShortForm.Instance may be null when that page is not alive; AssignValues is
-            // skipped then and GetFormValues reads whatever the view model already holds.
-            Obrefen.Support.ConnectApp.Views.SupportShortForm cf = Obrefen.Support.ConnectApp.Views.SupportShortForm.Instance;
-
-            if (cf != null)
-                await cf.AssignValues();
-
-            UserViewModel vm = (UserViewModel)BindingContext;
-            var userDTO = vm.GetFormValues();
-
-            var type = DataAccessService.GetLoginType();
-            await vm.OnSendUserForm(userDTO, type);
-
-            // FormStatus is set to Submitted once OnSendUserForm returns, whatever its result; an
-            // exception from the send leaves IsBusy true and the status unchanged.
-            _settings.FormStatus = (int)FormStatus.Submitted;
-            UserViewModel.IsBusy = false;
-        }
-
-        public void UpdateStatus(LiveAgentStatus status)
-        {
-            ((UserViewModel)BindingContext).AgentStatus = status;
-        }
-
-        void OnTapGestureRecognizerTapped(object sender, EventArgs args)
-        {
-            View.Navigation.PushPopupAsync(new FindSerialNoPopUpView(), true);
-        }
-        void OnFrameTapGestureRecognizerTapped(object sender, EventArgs args)
-        {
-            UserViewModel.OnFindSerialNoCommand.Execute();
-        }
-        void Handle_TextChanged(object sender, TextChangedEventArgs e)
-        {
-            // An empty name hides the validation message; a null name falls through to NameCheck.
-            if (string.Equals(UserViewModel.UserName, string.Empty))
-            {
-                UserViewModel.ShowHideNameValidMsg = false;
-            }
-            else
-            {
-                // The message shows whenever NameCheck returns true, so NameCheck answers "is
-                // invalid" rather than "is valid".
-                UserViewModel.ShowHideNameValidMsg = RESTHelper.NameCheck(((UserViewModel)BindingContext).UserName);
             }
         }
     }

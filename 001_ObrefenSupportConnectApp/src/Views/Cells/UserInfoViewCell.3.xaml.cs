@@ -4,16 +4,12 @@ using System.Threading.Tasks;
 using Autofac;
 using Microsoft.AppCenter.Crashes;
 using Newtonsoft.Json;
-using Plugin.Media;
 using Xamarin.Forms;
 using Obrefen.Support.ConnectApp.Helpers;
 using Obrefen.Support.ConnectApp.Interface;
 using Obrefen.Support.ConnectApp.Models;
-using Obrefen.Support.ConnectApp.Models.Bot;
 using Obrefen.Support.ConnectApp.Resources;
-using Obrefen.Support.ConnectApp.Services.ConversationCenterService;
 using Obrefen.Support.ConnectApp.ViewModels;
-using Obrefen.Support.ConnectApp.Views.Pages;
 using ContentPage = Rg.Plugins.Popup.Pages.PopupPage;
 namespace Obrefen.Support.ConnectApp.Views.Cells
 {

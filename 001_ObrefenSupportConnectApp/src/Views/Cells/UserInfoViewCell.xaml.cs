@@ -9,7 +9,6 @@ using Xamarin.Forms.Xaml;
 using Obrefen.Support.ConnectApp.Interface;
 using Obrefen.Support.ConnectApp.Models;
 using Obrefen.Support.ConnectApp.Resources;
-using Obrefen.Support.ConnectApp.Utils;
 using Obrefen.Support.ConnectApp.ViewModels;
 
 namespace Obrefen.Support.ConnectApp.Views.Cells
@@ -38,7 +37,7 @@ namespace Obrefen.Support.ConnectApp.Views.Cells
             chatpageViewModel = App.Container.Resolve<ChatPageViewModel>();
             analyticsService = DependencyService.Get<IAnalyticsService>();
             chatpageViewModel.LiveAgentStatusEvent += OnStatusListener;
-            LoadUserInfo();
+            GetUserInfo();
             SerialWarningTextColor = "#FF7F00";
             ProblemStatement.Focused += ProblemStatement_Focused;
             ProblemStatement.Unfocused += ProblemStatement_Unfocused;
