@@ -1,4 +1,5 @@
 // Stand-in for Rg.Plugins.Popup: popup pages on a stack of their own, shown over the current page.
+using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Xamarin.Forms;
@@ -47,12 +48,22 @@ namespace Rg.Plugins.Popup.Services
 
             public IReadOnlyList<PopupPage> PopupStack => stack.AsReadOnly();
 
+            static Task OnMainThread(Action action)
+            {
+                if (!Device.IsInvokeRequired)
+                {
+                    action();
+                    return Task.CompletedTask;
+                }
+                return Device.InvokeOnMainThreadAsync(action);
+            }
+
             /// <summary>
             /// The pushed page appears over the current page, which keeps its own state, as on a phone.
             /// </summary>
             public Task PushAsync(PopupPage page, bool animate = true)
             {
-                return Device.InvokeOnMainThreadAsync(() =>
+                return OnMainThread(() =>
                 {
                     if (page.Parent == null)
                     {
@@ -68,7 +79,7 @@ namespace Rg.Plugins.Popup.Services
             /// </summary>
             public Task PopAsync(bool animate = true)
             {
-                return Device.InvokeOnMainThreadAsync(() =>
+                return OnMainThread(() =>
                 {
                     if (stack.Count > 0)
                     {

@@ -74,6 +74,21 @@ namespace Obrefen.Support.ConnectApp.Tests
         }
 
         [Fact]
+        public void ArticleListMakesAnAnalyticsRecordPerArticle()
+        {
+            Xamarin.Essentials.Preferences.Set("DebugCountryCode", "DEU");
+            var title = new string('t', 60);
+            var response = (HyperLinkArticalMessageResponse)new ResponseFactory().GetAgentResponse(Payload("article_list",
+                "[[{\"actionType\":\"article\",\"actionHeader\":\"" + title + "\",\"actionUrl\":\"http://kb/1\",\"contentIDValue\":\"42\"}]]"));
+
+            var article = Assert.Single(response.articalListActions);
+            Assert.Equal(title.Substring(0, 49) + "...", article.documentShortTitle);
+            Assert.Equal("http://kb/1", article.documentUrl);
+            Assert.Equal("42", article.contentIDValue);
+            Assert.Equal("DEU", article.language);
+        }
+
+        [Fact]
         public void ArticleListWithANonArticleActionThrows()
         {
             var message = Payload("article_list", "[[{\"actionType\":\"text\",\"actionLabel\":\"not an article\"}]]");

@@ -1,0 +1,137 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Microsoft.AppCenter.Crashes;
+using Obrefen.Support.ConnectApp.Interface;
+using Obrefen.Support.ConnectApp.Services.Authentication;
+using Rg.Plugins.Popup.Services;
+using Xamarin.Forms;
+using Xamarin.Forms.Internals;
+
+namespace Obrefen.Support.ConnectApp.Host
+{
+    /// <summary>
+    /// The phone the app runs on: the headless platform, then the app started as MainActivity
+    /// starts it. Page Appearing and Disappearing follow the page on screen, as a renderer sends them.
+    /// </summary>
+    public class Phone
+    {
+        Page visiblePage;
+
+        public Phone(bool tablet = false)
+        {
+            Wipe();
+            Loop = new MainLoop { AfterWork = TrackVisiblePage };
+            Loop.Invoke(() =>
+            {
+                Device.PlatformServices = new HostPlatformServices(Loop);
+                Device.Info = new HostDeviceInfo();
+                Device.SetIdiom(tablet ? TargetIdiom.Tablet : TargetIdiom.Phone);
+                DependencyService.Register<ISystemResourcesProvider, HostSystemResources>();
+                DependencyService.RegisterSingleton<IDeserializer>(new HostPropertyStore());
+                MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (page, alert) => Alerts.Add(alert));
+                AppDomain.CurrentDomain.UnhandledException += (sender, e) =>
+                {
+                    if (e.ExceptionObject is Exception exception)
+                    {
+                        Crashes.TrackError(exception, new Dictionary<string, string> { { "IsTerminating ", e.IsTerminating.ToString() } });
+                    }
+                };
+            });
+            Launch();
+        }
+
+        public MainLoop Loop { get; }
+
+        /// <summary>
+        /// A new phone has nothing stored.
+        /// </summary>
+        static void Wipe()
+        {
+            Xamarin.Essentials.Preferences.Clear(null);
+            Xamarin.Essentials.Preferences.Clear(Constants.UserLevelSettings);
+        }
+
+        /// <summary>
+        /// The page alerts (DisplayAlert) waiting for an answer, oldest first.
+        /// </summary>
+        public List<AlertArguments> Alerts { get; } = new List<AlertArguments>();
+
+        public App App => (App)Application.Current;
+
+        /// <summary>
+        /// What MainActivity.OnCreate does before LoadApplication, then the app.
+        /// </summary>
+        public void Launch()
+        {
+            Loop.Invoke(() =>
+            {
+                B2CAuthenticationService.UiParent = this;
+                DependencyService.Get<IAnalyticsService>().PushFirebaseScreen("launch_screen");
+                new App().SendStart();
+            });
+        }
+
+        /// <summary>
+        /// Closes the app (its properties saved, as when it goes to sleep) and launches it again
+        /// on the same device.
+        /// </summary>
+        public void Restart()
+        {
+            Loop.Invoke(() =>
+            {
+                App.SendSleep();
+                while (PopupNavigation.Instance.PopupStack.Count > 0)
+                {
+                    PopupNavigation.Instance.PopAsync();
+                }
+                Alerts.Clear();
+                visiblePage?.SendDisappearing();
+                visiblePage = null;
+            });
+            Loop.Settle();
+            Launch();
+        }
+
+        /// <summary>
+        /// The page on screen: the top modal page, else the main page, through navigation and
+        /// flyout pages to the page they show.
+        /// </summary>
+        public static Page CurrentPage()
+        {
+            var page = Application.Current?.MainPage;
+            if (page == null)
+            {
+                return null;
+            }
+            page = page.Navigation.ModalStack.LastOrDefault() ?? page;
+            while (true)
+            {
+                if (page is NavigationPage navigation && navigation.CurrentPage != null)
+                {
+                    page = navigation.CurrentPage;
+                }
+                else if (page is FlyoutPage flyout && flyout.Detail != null)
+                {
+                    page = flyout.Detail;
+                }
+                else
+                {
+                    return page;
+                }
+            }
+        }
+
+        void TrackVisiblePage()
+        {
+            var page = CurrentPage();
+            if (page != visiblePage)
+            {
+                var old = visiblePage;
+                visiblePage = page;
+                old?.SendDisappearing();
+                page?.SendAppearing();
+            }
+        }
+    }
+}

@@ -1,0 +1,486 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using Acr.UserDialogs;
+using Plugin.Connectivity;
+using Rg.Plugins.Popup.Pages;
+using Rg.Plugins.Popup.Services;
+using Xamarin.Forms;
+using Xamarin.Forms.Internals;
+
+namespace Obrefen.Support.ConnectApp.Host
+{
+    /// <summary>
+    /// The phone's screen as text, and the user's hands as typed commands.
+    /// </summary>
+    public class Screen
+    {
+        /// <summary>
+        /// One thing on screen that a command can reach.
+        /// </summary>
+        public class Item
+        {
+            public Element Element;
+            public string Kind;
+            public string Text;
+            public string Name;
+            public int Indent;
+            public ListView List;
+            public int Row = -1;
+        }
+
+        readonly Phone phone;
+        readonly Dictionary<string, Func<string, string>> commands;
+        readonly HashSet<Cell> appeared = new HashSet<Cell>();
+        int dialogsShown;
+        int browserShown;
+
+        public Screen(Phone phone)
+        {
+            this.phone = phone;
+            commands = new Dictionary<string, Func<string, string>>
+            {
+                ["tap"] = Tap,
+                ["type"] = Type,
+                ["pick"] = Pick,
+                ["check"] = Check,
+                ["back"] = arg => Back(),
+                ["offline"] = arg => Network(false),
+                ["online"] = arg => Network(true),
+                ["restart"] = arg => { phone.Restart(); return null; },
+                ["wait"] = arg => { Thread.Sleep(int.Parse(arg)); return null; },
+                ["show"] = arg => null
+            };
+        }
+
+        /// <summary>
+        /// More commands, as "word" → action on the rest of the line; run on the main thread.
+        /// </summary>
+        public Dictionary<string, Func<string, string>> Commands => commands;
+
+        /// <summary>
+        /// Runs one command line, lets the app's work settle, and returns what the command said.
+        /// </summary>
+        public string Run(string line)
+        {
+            var parts = line.Trim().Split(new[] { ' ' }, 2);
+            var word = parts[0];
+            var arg = parts.Length > 1 ? parts[1] : string.Empty;
+            if (!commands.TryGetValue(word, out var command))
+            {
+                return "unknown command: " + word;
+            }
+            string said;
+            if (word == "wait" || word == "restart")
+            {
+                said = command(arg);
+            }
+            else
+            {
+                said = phone.Loop.Invoke(() => command(arg));
+            }
+            phone.Loop.Settle();
+            return said;
+        }
+
+        public string Show() => phone.Loop.Invoke(() => string.Join(Environment.NewLine, Lines()));
+
+        List<string> Lines()
+        {
+            var lines = new List<string>();
+            var page = Phone.CurrentPage();
+            lines.Add("== " + (page?.GetType().Name ?? "(no page)") + " ==");
+            foreach (var item in PageItems(page))
+            {
+                lines.Add(Format(item));
+            }
+            foreach (var popup in PopupNavigation.Instance.PopupStack)
+            {
+                lines.Add("-- popup " + popup.GetType().Name + " --");
+                lines.AddRange(Items(popup).Select(Format));
+            }
+            foreach (var alert in phone.Alerts)
+            {
+                lines.Add($"-- alert: {alert.Title}: {alert.Message} [{alert.Accept}] [{alert.Cancel}]");
+            }
+            lock (UserDialogs.Alerts)
+            {
+                foreach (var alert in UserDialogs.Alerts.Skip(dialogsShown))
+                {
+                    lines.Add($"-- dialog: {alert.Title}: {alert.Message} [{alert.OkText}]");
+                }
+                dialogsShown = UserDialogs.Alerts.Count;
+            }
+            if (UserDialogs.Loading != null)
+            {
+                lines.Add("-- loading: " + UserDialogs.Loading);
+            }
+            lock (Xamarin.Essentials.Browser.Opened)
+            {
+                foreach (var uri in Xamarin.Essentials.Browser.Opened.Skip(browserShown))
+                {
+                    lines.Add("-- browser opened: " + uri);
+                }
+                browserShown = Xamarin.Essentials.Browser.Opened.Count;
+            }
+            return lines;
+        }
+
+        static string Format(Item item)
+        {
+            var name = string.IsNullOrEmpty(item.Name) ? string.Empty : " " + item.Name;
+            var disabled = item.Element is VisualElement visual && !visual.IsEnabled ? " (disabled)" : string.Empty;
+            return new string(' ', item.Indent * 2) + item.Kind + name + ": " + item.Text + disabled;
+        }
+
+        /// <summary>
+        /// The page's title view and toolbar, then its content.
+        /// </summary>
+        List<Item> PageItems(Page page)
+        {
+            var items = new List<Item>();
+            if (page == null)
+            {
+                return items;
+            }
+            var names = new Dictionary<object, string>();
+            var titleView = NavigationPage.GetTitleView(page);
+            if (titleView != null)
+            {
+                Walk(titleView, items, 0, names);
+            }
+            else if (!string.IsNullOrEmpty(page.Title))
+            {
+                items.Add(new Item { Element = page, Kind = "Title", Text = page.Title });
+            }
+            foreach (var toolbarItem in page.ToolbarItems)
+            {
+                items.Add(new Item { Element = toolbarItem, Kind = "ToolbarItem", Text = toolbarItem.Text ?? (toolbarItem.IconImageSource as FileImageSource)?.File });
+            }
+            Walk(page, items, 0, names);
+            return items;
+        }
+
+        List<Item> Items(Page page)
+        {
+            var items = new List<Item>();
+            Walk(page, items, 0, new Dictionary<object, string>());
+            return items;
+        }
+
+        /// <summary>
+        /// The visible elements under the element, in order.
+        /// </summary>
+        void Walk(Element element, List<Item> items, int indent, Dictionary<object, string> names)
+        {
+            if (element is VisualElement visual && !visual.IsVisible)
+            {
+                return;
+            }
+            AddNames(element, names);
+            names.TryGetValue(element, out var name);
+            Item Add(string kind, string text)
+            {
+                var item = new Item { Element = element, Kind = kind, Text = text, Name = name, Indent = indent };
+                items.Add(item);
+                return item;
+            }
+            switch (element)
+            {
+                case Label label:
+                    Add("Label", label.FormattedText != null ? string.Concat(label.FormattedText.Spans.Select(s => s.Text)) : label.Text);
+                    foreach (var span in label.FormattedText?.Spans.Where(s => s.GestureRecognizers.Count > 0) ?? Enumerable.Empty<Span>())
+                    {
+                        items.Add(new Item { Element = span, Kind = "Span", Text = span.Text, Indent = indent + 1 });
+                    }
+                    return;
+                case Button button:
+                    Add("Button", button.Text);
+                    return;
+                case ImageButton imageButton:
+                    Add("ImageButton", Source(imageButton.Source));
+                    return;
+                case Entry entry:
+                    Add("Entry", $"{entry.Text} [{entry.Placeholder}]");
+                    return;
+                case Editor editor:
+                    Add("Editor", $"{editor.Text} [{editor.Placeholder}]");
+                    return;
+                case SearchBar searchBar:
+                    Add("SearchBar", $"{searchBar.Text} [{searchBar.Placeholder}]");
+                    return;
+                case Picker picker:
+                    var selected = picker.SelectedIndex >= 0 && picker.SelectedIndex < picker.Items.Count ? picker.Items[picker.SelectedIndex] : string.Empty;
+                    Add("Picker", $"{selected} [{picker.Title}] ({string.Join(" | ", picker.Items)})");
+                    return;
+                case CheckBox checkBox:
+                    Add("CheckBox", checkBox.IsChecked ? "[x]" : "[ ]");
+                    return;
+                case Switch toggle:
+                    Add("Switch", toggle.IsToggled ? "on" : "off");
+                    return;
+                case Image image:
+                    Add("Image", Source(image.Source));
+                    return;
+                case ActivityIndicator indicator:
+                    if (indicator.IsRunning)
+                    {
+                        Add("ActivityIndicator", "running");
+                    }
+                    return;
+                case WebView webView:
+                    Add("WebView", (webView.Source as UrlWebViewSource)?.Url);
+                    return;
+                case ListView list:
+                    var cells = list.TemplatedItems;
+                    for (var row = 0; row < cells.Count; row++)
+                    {
+                        var cell = cells[row];
+                        if (appeared.Add(cell))
+                        {
+                            list.SendCellAppearing(cell);
+                            cell.SendAppearing();
+                        }
+                        items.Add(new Item { Element = cell, Kind = "Row", Text = (cell as TextCell)?.Text ?? row.ToString(), Indent = indent, List = list, Row = row });
+                        if (cell is ViewCell viewCell && viewCell.View != null)
+                        {
+                            AddNames(viewCell, names);
+                            Walk(viewCell.View, items, indent + 1, names);
+                        }
+                    }
+                    foreach (var item in items.Where(i => i.Indent > indent && i.List == null && IsIn(i.Element, list)))
+                    {
+                        item.List = list;
+                        item.Row = cells.IndexOf((Cell)Ancestors(item.Element).First(a => a is Cell));
+                    }
+                    return;
+                case CarouselView carousel:
+                    var position = carousel.Position;
+                    var current = carousel.ItemsSource?.Cast<object>().ElementAtOrDefault(position);
+                    Add("Carousel", $"{position + 1} of {carousel.ItemsSource?.Cast<object>().Count() ?? 0}");
+                    if (current != null && carousel.ItemTemplate != null)
+                    {
+                        var view = (View)carousel.ItemTemplate.CreateContent();
+                        view.BindingContext = current;
+                        view.Parent = carousel;
+                        Walk(view, items, indent + 1, names);
+                    }
+                    return;
+            }
+            foreach (var child in ((IElementController)element).LogicalChildren)
+            {
+                Walk(child, items, indent, names);
+            }
+        }
+
+        static bool IsIn(Element element, Element ancestor) => Ancestors(element).Contains(ancestor);
+
+        static IEnumerable<Element> Ancestors(Element element)
+        {
+            for (var parent = element.Parent; parent != null; parent = parent.Parent)
+            {
+                yield return parent;
+            }
+        }
+
+        /// <summary>
+        /// The x:Names of the element's XAML name scope, by element.
+        /// </summary>
+        static void AddNames(Element element, Dictionary<object, string> names)
+        {
+            if (NameScope.GetNameScope(element) is NameScope scope
+                && typeof(NameScope).GetField("_names", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(scope) is Dictionary<string, object> scopeNames)
+            {
+                foreach (var pair in scopeNames)
+                {
+                    names[pair.Value] = pair.Key;
+                }
+            }
+        }
+
+        static string Source(ImageSource source)
+        {
+            switch (source)
+            {
+                case FileImageSource file: return file.File;
+                case UriImageSource uri: return uri.Uri?.ToString();
+                case null: return string.Empty;
+                default: return source.GetType().Name;
+            }
+        }
+
+        /// <summary>
+        /// What the user can touch: an open alert's buttons, else the top popup, else the page.
+        /// </summary>
+        List<Item> Touchable()
+        {
+            var popup = PopupNavigation.Instance.PopupStack.LastOrDefault();
+            return popup != null ? Items(popup) : PageItems(Phone.CurrentPage());
+        }
+
+        static Item Find(IEnumerable<Item> items, string text, Func<Item, bool> kind = null)
+        {
+            var candidates = items.Where(i => kind == null || kind(i)).ToList();
+            return candidates.FirstOrDefault(i => i.Text == text || i.Name == text || i.Element.AutomationId == text)
+                ?? candidates.FirstOrDefault(i => i.Text != null && i.Text.Contains(text));
+        }
+
+        string Tap(string text)
+        {
+            var alert = phone.Alerts.LastOrDefault();
+            if (alert != null)
+            {
+                if (text != alert.Accept && text != alert.Cancel)
+                {
+                    return $"the alert takes [{alert.Accept}] or [{alert.Cancel}]";
+                }
+                phone.Alerts.Remove(alert);
+                alert.SetResult(text == alert.Accept);
+                return null;
+            }
+            var item = Find(Touchable(), text);
+            if (item == null)
+            {
+                return "nothing to tap: " + text;
+            }
+            if (item.Element is VisualElement visual && !visual.IsEnabled)
+            {
+                return "disabled: " + text;
+            }
+            switch (item.Element)
+            {
+                case Button button:
+                    button.SendClicked();
+                    return null;
+                case ImageButton imageButton:
+                    imageButton.SendClicked();
+                    return null;
+                case ToolbarItem toolbarItem:
+                    ((IMenuItemController)toolbarItem).Activate();
+                    return null;
+                case CheckBox checkBox:
+                    checkBox.IsChecked = !checkBox.IsChecked;
+                    return null;
+                case Span span:
+                    foreach (var gesture in span.GestureRecognizers.OfType<TapGestureRecognizer>())
+                    {
+                        gesture.SendTapped((View)span.Parent.Parent);
+                    }
+                    return null;
+            }
+            var tappable = new[] { item.Element }.Concat(Ancestors(item.Element)).TakeWhile(e => !(e is Cell) && !(e is Page))
+                .OfType<View>().FirstOrDefault(v => v.GestureRecognizers.OfType<TapGestureRecognizer>().Any());
+            if (tappable != null)
+            {
+                foreach (var gesture in tappable.GestureRecognizers.OfType<TapGestureRecognizer>().ToList())
+                {
+                    gesture.SendTapped(tappable);
+                }
+                return null;
+            }
+            if (item.List != null)
+            {
+                item.List.NotifyRowTapped(item.Row, item.List.TemplatedItems[item.Row]);
+                return null;
+            }
+            return "nothing happens on " + text;
+        }
+
+        string Type(string arg)
+        {
+            var parts = arg.Split(new[] { ' ' }, 2);
+            var value = parts.Length > 1 ? parts[1] : string.Empty;
+            var item = Find(Touchable(), parts[0], i => i.Element is InputView);
+            var input = item?.Element as InputView;
+            var placeholder = Touchable().FirstOrDefault(i => i.Element is InputView view && view.Placeholder == parts[0]);
+            input = input ?? placeholder?.Element as InputView;
+            if (input == null)
+            {
+                return "no entry named " + parts[0];
+            }
+            if (!input.IsEnabled || input.IsReadOnly)
+            {
+                return "read-only: " + parts[0];
+            }
+            input.SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, true);
+            input.Text = value;
+            switch (input)
+            {
+                case Entry entry:
+                    entry.SendCompleted();
+                    break;
+                case Editor editor:
+                    editor.SendCompleted();
+                    break;
+                case SearchBar searchBar:
+                    searchBar.OnSearchButtonPressed();
+                    break;
+            }
+            input.SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, false);
+            return null;
+        }
+
+        string Pick(string arg)
+        {
+            var parts = arg.Split(new[] { ' ' }, 2);
+            var picker = Touchable().Where(i => i.Element is Picker).FirstOrDefault(i => i.Name == parts[0] || ((Picker)i.Element).Title == parts[0])?.Element as Picker;
+            if (picker == null)
+            {
+                return "no picker named " + parts[0];
+            }
+            var choice = parts.Length > 1 ? parts[1] : string.Empty;
+            var index = picker.Items.IndexOf(choice);
+            if (index < 0)
+            {
+                return $"{parts[0]} has no item {choice}";
+            }
+            picker.SelectedIndex = index;
+            return null;
+        }
+
+        string Check(string name)
+        {
+            var element = Touchable().FirstOrDefault(i => i.Name == name && (i.Element is CheckBox || i.Element is Switch))?.Element;
+            switch (element)
+            {
+                case CheckBox checkBox:
+                    checkBox.IsChecked = !checkBox.IsChecked;
+                    return null;
+                case Switch toggle:
+                    toggle.IsToggled = !toggle.IsToggled;
+                    return null;
+                default:
+                    return "no check box named " + name;
+            }
+        }
+
+        /// <summary>
+        /// Android's back button: the top popup first, then the page, which pops itself unless it
+        /// handles back; with nothing to pop the app goes to the background.
+        /// </summary>
+        string Back()
+        {
+            var popup = PopupNavigation.Instance.PopupStack.LastOrDefault();
+            if (popup != null)
+            {
+                if (!popup.SendBackButtonPressed())
+                {
+                    PopupNavigation.Instance.PopAsync();
+                }
+                return null;
+            }
+            var root = Application.Current.MainPage;
+            root = root.Navigation.ModalStack.LastOrDefault() ?? root;
+            return root.SendBackButtonPressed() ? null : "the app goes to the background";
+        }
+
+        static string Network(bool connected)
+        {
+            CrossConnectivity.Current.IsConnected = connected;
+            Xamarin.Essentials.Connectivity.NetworkAccess = connected ? Xamarin.Essentials.NetworkAccess.Internet : Xamarin.Essentials.NetworkAccess.None;
+            return null;
+        }
+    }
+}
