@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Microsoft.AppCenter.Crashes;
 using Obrefen.Support.ConnectApp.Interface;
+using Obrefen.Support.ConnectApp.Server;
 using Obrefen.Support.ConnectApp.Services.Authentication;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
@@ -11,8 +12,9 @@ using Xamarin.Forms.Internals;
 namespace Obrefen.Support.ConnectApp.Host
 {
     /// <summary>
-    /// The phone the app runs on: the headless platform, then the app started as MainActivity
-    /// starts it. Page Appearing and Disappearing follow the page on screen, as a renderer sends them.
+    /// The phone the app runs on: the backend stand-in, the headless platform, then the app
+    /// started as MainActivity starts it. Page Appearing and Disappearing follow the page on
+    /// screen, as a renderer sends them.
     /// </summary>
     public class Phone
     {
@@ -21,6 +23,7 @@ namespace Obrefen.Support.ConnectApp.Host
         public Phone(bool tablet = false)
         {
             Wipe();
+            Server = BackendServer.Start();
             Loop = new MainLoop { AfterWork = TrackVisiblePage };
             Loop.Invoke(() =>
             {
@@ -42,6 +45,8 @@ namespace Obrefen.Support.ConnectApp.Host
         }
 
         public MainLoop Loop { get; }
+
+        public BackendServer Server { get; }
 
         /// <summary>
         /// A new phone has nothing stored.

@@ -1,5 +1,4 @@
 using System;
-using System.Globalization;
 using System.Linq;
 
 namespace Obrefen.Support.ConnectApp.Host
@@ -11,6 +10,11 @@ namespace Obrefen.Support.ConnectApp.Host
     {
         public static int Main(string[] args)
         {
+            if (args.Contains("--server-only"))
+            {
+                Server.BackendServer.Main();
+                return 0;
+            }
             var phone = new Phone(args.Contains("--tablet"));
             var screen = new Screen(phone);
             phone.Loop.Settle();

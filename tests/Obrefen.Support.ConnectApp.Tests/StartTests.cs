@@ -7,59 +7,48 @@ namespace Obrefen.Support.ConnectApp.Tests
 {
     public class StartTests
     {
-        static (Phone Phone, Screen Screen) Start(bool tablet = false)
-        {
-            var phone = new Phone(tablet);
-            phone.Loop.Settle();
-            return (phone, new Screen(phone));
-        }
-
-        static T Read<T>(Phone phone, System.Func<T> read) => phone.Loop.Invoke(read);
-
         [Theory]
         [InlineData(false, typeof(PreferencesPage))]
         [InlineData(true, typeof(PreferencesPageTablet))]
         public void FirstLaunchOpensPreferencesAndALaterLaunchTheLogInPage(bool tablet, System.Type firstPage)
         {
-            var (phone, screen) = Start(tablet);
-            Assert.IsType(firstPage, Read(phone, Phone.CurrentPage));
+            var phone = new TestPhone(tablet);
+            Assert.IsType(firstPage, phone.Read(Phone.CurrentPage));
 
-            screen.Run("restart");
+            phone.Run("restart");
 
-            Assert.IsType<LogInPage>(Read(phone, Phone.CurrentPage));
+            Assert.IsType<LogInPage>(phone.Read(Phone.CurrentPage));
         }
 
         [Fact]
         public void PreferencesAreStoredAsTheCodeStoresThemAndNextOpensLogIn()
         {
-            var (phone, screen) = Start();
+            var phone = new TestPhone();
 
-            screen.Run("pick CountryPicker France");
-            screen.Run("pick DateFormatPicker DD-MMM");
-            screen.Run("pick AgentLanguagePicker English");
+            phone.Run("pick CountryPicker France", "pick DateFormatPicker DD-MMM", "pick AgentLanguagePicker English");
 
-            Assert.Equal("France", Read(phone, () => Application.Current.Properties["selected_country"]));
+            Assert.Equal("France", phone.Read(() => Application.Current.Properties["selected_country"]));
             Assert.Equal("FRA", Xamarin.Essentials.Preferences.Get("DebugCountryCode", ""));
-            Assert.Equal("fr-FR", Read(phone, () => Application.Current.Properties["AppLanguage"]));
-            Assert.Equal("English", Read(phone, () => Application.Current.Properties["HumanLanguage"]));
-            Assert.Equal("DD-MMM", Read(phone, () => Application.Current.Properties["DateFormat"]));
-            Assert.True(Read(phone, () => phone.App.ShouldBeHandledByB2C()));
-            Assert.Equal("fr-FR", Read(phone, () => System.Globalization.CultureInfo.CurrentUICulture.Name));
+            Assert.Equal("fr-FR", phone.Read(() => Application.Current.Properties["AppLanguage"]));
+            Assert.Equal("English", phone.Read(() => Application.Current.Properties["HumanLanguage"]));
+            Assert.Equal("DD-MMM", phone.Read(() => Application.Current.Properties["DateFormat"]));
+            Assert.True(phone.Read(() => phone.Phone.App.ShouldBeHandledByB2C()));
+            Assert.Equal("fr-FR", phone.Read(() => System.Globalization.CultureInfo.CurrentUICulture.Name));
 
-            screen.Run("tap Next");
-            Assert.IsType<LogInPage>(Read(phone, Phone.CurrentPage));
+            phone.Run("tap Next");
+            Assert.IsType<LogInPage>(phone.Read(Phone.CurrentPage));
         }
 
         [Fact]
         public void GuestOpensTheMainPageWithTheUserDataCleared()
         {
-            var (phone, screen) = Start();
-            screen.Run("tap Next");
+            var phone = new TestPhone();
+            phone.Run("tap Next");
             Xamarin.Essentials.Preferences.Set("GivenName", "Ana", Constants.UserLevelSettings);
 
-            screen.Run("tap Continue as a Guest");
+            phone.Run("tap Continue as a Guest");
 
-            Assert.IsType<MainPage>(Read(phone, Phone.CurrentPage));
+            Assert.IsType<MainPage>(phone.Read(Phone.CurrentPage));
             Assert.Equal("", Xamarin.Essentials.Preferences.Get("GivenName", "", Constants.UserLevelSettings));
         }
     }

@@ -76,9 +76,12 @@ namespace Obrefen.Support.ConnectApp.Views
                 Crashes.TrackError(ex);
             }
 
-            // Runs off the UI thread and is not awaited, so the page shows before the topic list
-            // loads; any exception thrown there is not caught by the handler above.
-            _ = Task.Run(async () => {
+            homeViewModel.OnAppearing();
+
+            // Queued on the UI thread, which the bound topic list must be set on, and not awaited,
+            // so the page shows before the topic list loads; any exception thrown there is not
+            // caught by the handler above.
+            Device.BeginInvokeOnMainThread(async () => {
                 // Decision tree call happens here.
                 await homeViewModel.AddDecisionTrees();
             });
