@@ -19,6 +19,7 @@ namespace Obrefen.Support.ConnectApp.Host
     public class Phone
     {
         Page visiblePage;
+        Application app;
 
         public Phone(bool tablet = false)
         {
@@ -73,7 +74,8 @@ namespace Obrefen.Support.ConnectApp.Host
             {
                 B2CAuthenticationService.UiParent = this;
                 DependencyService.Get<IAnalyticsService>().PushFirebaseScreen("launch_screen");
-                new App().SendStart();
+                app = new App();
+                app.SendStart();
             });
         }
 
@@ -129,6 +131,10 @@ namespace Obrefen.Support.ConnectApp.Host
 
         void TrackVisiblePage()
         {
+            if (Application.Current != app)
+            {
+                return;
+            }
             var page = CurrentPage();
             if (page != visiblePage)
             {

@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
@@ -23,10 +24,14 @@ namespace Obrefen.Support.ConnectApp.Host
     {
         readonly BlockingCollection<(SendOrPostCallback Callback, object State)> queue = new BlockingCollection<(SendOrPostCallback, object)>();
         readonly Thread thread;
-        int busy;
+        int pending;
 
         public MainLoop()
         {
+            // The app, its HTTP calls and the backend stand-in share this process's thread pool;
+            // enough threads from the start keep a waiting caller from delaying them.
+            ThreadPool.SetMinThreads(32, 32);
+            HttpRequestsInFlight.Watch();
             thread = new Thread(Run) { IsBackground = true, Name = "main" };
             thread.Start();
         }
@@ -42,10 +47,14 @@ namespace Obrefen.Support.ConnectApp.Host
 
         public DateTime LastWork { get; private set; } = DateTime.UtcNow;
 
-        public bool IsIdle => queue.Count == 0 && busy == 0;
+        /// <summary>
+        /// No work is queued or running.
+        /// </summary>
+        public bool IsIdle => pending == 0;
 
         public override void Post(SendOrPostCallback d, object state)
         {
+            Interlocked.Increment(ref pending);
             queue.Add((d, state));
         }
 
@@ -86,14 +95,16 @@ namespace Obrefen.Support.ConnectApp.Host
         public void Invoke(Action action) => Invoke(() => { action(); return true; });
 
         /// <summary>
-        /// Waits until no work has run for quietMs, or until maxMs have passed.
+        /// Waits until no HTTP request is in flight and no work has run for quietMs, or until
+        /// maxMs have passed.
         /// </summary>
         public void Settle(int quietMs = 400, int maxMs = 5000)
         {
             var end = DateTime.UtcNow.AddMilliseconds(maxMs);
             while (DateTime.UtcNow < end)
             {
-                if (IsIdle && (DateTime.UtcNow - LastWork).TotalMilliseconds >= quietMs)
+                var lastChange = LastWork > HttpRequestsInFlight.LastChange ? LastWork : HttpRequestsInFlight.LastChange;
+                if (IsIdle && HttpRequestsInFlight.Count == 0 && (DateTime.UtcNow - lastChange).TotalMilliseconds >= quietMs)
                 {
                     return;
                 }
@@ -106,7 +117,6 @@ namespace Obrefen.Support.ConnectApp.Host
             SetSynchronizationContext(this);
             foreach (var (callback, state) in queue.GetConsumingEnumerable())
             {
-                Interlocked.Increment(ref busy);
                 try
                 {
                     callback(state);
@@ -119,9 +129,58 @@ namespace Obrefen.Support.ConnectApp.Host
                 finally
                 {
                     LastWork = DateTime.UtcNow;
-                    Interlocked.Decrement(ref busy);
+                    Interlocked.Decrement(ref pending);
                 }
             }
+        }
+    }
+
+    /// <summary>
+    /// Counts the HttpClient requests sent and not yet answered, from HttpClient's diagnostic events.
+    /// </summary>
+    public class HttpRequestsInFlight : IObserver<DiagnosticListener>, IObserver<KeyValuePair<string, object>>
+    {
+        static int count;
+        static IDisposable subscription;
+
+        public static int Count => count;
+
+        /// <summary>
+        /// When a request was last sent or answered.
+        /// </summary>
+        public static DateTime LastChange { get; private set; } = DateTime.UtcNow;
+
+        public static void Watch()
+        {
+            if (subscription == null)
+            {
+                subscription = DiagnosticListener.AllListeners.Subscribe(new HttpRequestsInFlight());
+            }
+        }
+
+        public void OnNext(DiagnosticListener listener)
+        {
+            if (listener.Name == "HttpHandlerDiagnosticListener")
+            {
+                listener.Subscribe(this);
+            }
+        }
+
+        public void OnNext(KeyValuePair<string, object> value)
+        {
+            if (value.Key == "System.Net.Http.Request" || value.Key == "System.Net.Http.Response")
+            {
+                Interlocked.Add(ref count, value.Key == "System.Net.Http.Request" ? 1 : -1);
+                LastChange = DateTime.UtcNow;
+            }
+        }
+
+        public void OnCompleted()
+        {
+        }
+
+        public void OnError(Exception error)
+        {
         }
     }
 

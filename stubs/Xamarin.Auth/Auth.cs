@@ -92,15 +92,73 @@ namespace Xamarin.Auth
 
 namespace Xamarin.Auth.Presenters
 {
+    using System.Net.Http;
+    using Newtonsoft.Json.Linq;
+
     public class OAuthLoginPresenter
     {
         /// <summary>
-        /// On a phone this opens the provider's sign-in page in the browser. There is no browser
-        /// here, so nobody signs in and the authenticator reports that.
+        /// Does what the phone's browser and the provider do: asks the authorize URL for a code,
+        /// takes it from the redirect to the app's redirect URL, trades it at the access token URL
+        /// and completes the authenticator with the answer; any refusal is its error.
         /// </summary>
         public void Login(Authenticator authenticator)
         {
-            authenticator.OnError("Not signed in: there is no browser to show the sign-in page.");
+            SignIn((OAuth2Authenticator)authenticator);
         }
+
+        static async void SignIn(OAuth2Authenticator authenticator)
+        {
+            try
+            {
+                using (var client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false }))
+                {
+                    var state = Guid.NewGuid().ToString("N");
+                    var authorize = await client.GetAsync(authenticator.AuthorizeUrl + "?response_type=code"
+                        + "&client_id=" + Uri.EscapeDataString(authenticator.ClientId)
+                        + "&redirect_uri=" + Uri.EscapeDataString(authenticator.RedirectUrl.ToString())
+                        + "&scope=" + Uri.EscapeDataString(authenticator.Scope ?? string.Empty)
+                        + "&state=" + state);
+                    var redirect = authorize.Headers.Location;
+                    if (redirect == null || !redirect.ToString().StartsWith(authenticator.RedirectUrl.ToString()))
+                    {
+                        authenticator.OnError("Sign-in refused: " + await authorize.Content.ReadAsStringAsync());
+                        return;
+                    }
+                    var query = Query(redirect.Query);
+                    if (!query.TryGetValue("code", out var code) || !query.TryGetValue("state", out var returned) || returned != state)
+                    {
+                        authenticator.OnError("Sign-in refused: " + redirect);
+                        return;
+                    }
+
+                    var tokenResponse = await client.PostAsync(authenticator.AccessTokenUrl, new FormUrlEncodedContent(new Dictionary<string, string>
+                    {
+                        ["grant_type"] = "authorization_code",
+                        ["code"] = code,
+                        ["redirect_uri"] = authenticator.RedirectUrl.ToString(),
+                        ["client_id"] = authenticator.ClientId,
+                        ["client_secret"] = authenticator.ClientSecret ?? string.Empty
+                    }));
+                    var body = await tokenResponse.Content.ReadAsStringAsync();
+                    if (!tokenResponse.IsSuccessStatusCode)
+                    {
+                        authenticator.OnError("Sign-in refused: " + body);
+                        return;
+                    }
+                    var properties = JObject.Parse(body).Properties().ToDictionary(p => p.Name, p => p.Value.ToString());
+                    authenticator.OnSucceeded(new Account(null, properties));
+                }
+            }
+            catch (Exception e)
+            {
+                authenticator.OnError(e.Message);
+            }
+        }
+
+        static Dictionary<string, string> Query(string query) =>
+            query.TrimStart('?').Split(new[] { '&' }, StringSplitOptions.RemoveEmptyEntries)
+                .Select(pair => pair.Split(new[] { '=' }, 2))
+                .ToDictionary(pair => Uri.UnescapeDataString(pair[0]), pair => pair.Length > 1 ? Uri.UnescapeDataString(pair[1]) : string.Empty);
     }
 }

@@ -16,6 +16,27 @@ namespace Obrefen.Support.ConnectApp.Tests
         static string Token(params (string Type, string Value)[] claims) =>
             new JwtSecurityTokenHandler().WriteToken(new JwtSecurityToken(claims: Array.ConvertAll(claims, c => new Claim(c.Type, c.Value))));
 
+        [Theory]
+        [InlineData(3600, true)]
+        [InlineData(-60, false)]
+        [InlineData(null, false)]
+        public void ASessionIsValidOnlyWithAStoredTokenThatHasNotExpired(int? secondsLeft, bool valid)
+        {
+            var reader = new ClaimsReader();
+            reader.ClearUserInfo();
+            if (secondsLeft != null)
+            {
+                reader.SaveUserDetails(new User
+                {
+                    Email = "ana@example.com",
+                    GivenName = "Ana",
+                    JwtToken = Token(("exp", DateTimeOffset.UtcNow.AddSeconds(secondsLeft.Value).ToUnixTimeSeconds().ToString()))
+                });
+            }
+
+            Assert.Equal(valid, reader.IsValidSession());
+        }
+
         [Fact]
         public void ForgeRockClaimsMakeTheUser()
         {

@@ -14,7 +14,7 @@ namespace Obrefen.Support.ConnectApp.UserControls
         /// The is menu visible property.
         /// </summary>
         public static readonly BindableProperty IsMenuVisibleProperty =
-            BindableProperty.Create(nameof(IsMenuVisible), typeof(string), typeof(NavigationDrawer));
+            BindableProperty.Create(nameof(IsMenuVisible), typeof(bool), typeof(NavigationDrawer));
 
         /// <summary>
         /// The width of the navigation drawer property.
@@ -83,12 +83,12 @@ namespace Obrefen.Support.ConnectApp.UserControls
         /// Gets or sets the navigation drawer background color.
         /// </summary>
         /// <value>The navigation drawer background color.</value>
-        public bool NavigationDrawerBackgroundColor
+        public Color NavigationDrawerBackgroundColor
         {
             get
             {
                 return
-                    (bool)GetValue(NavigationDrawer.NavigationDrawerBackgroundColorProperty);
+                    (Color)GetValue(NavigationDrawer.NavigationDrawerBackgroundColorProperty);
             }
             set
             {

@@ -340,9 +340,9 @@ namespace Obrefen.Support.ConnectApp.ViewModels
                     {
                         await authenticate.LogOff();
                         // The stack is popped to root before the main page is replaced with the
-                        // login page.
+                        // login page, inside a navigation page so its own pushes work.
                         await _navigation.PopToRootAsync();
-                        Application.Current.MainPage = new LogInPage();
+                        Application.Current.MainPage = new NavigationPage(new LogInPage());
                     }
                     break;
             }
