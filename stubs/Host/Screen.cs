@@ -46,6 +46,7 @@ namespace Obrefen.Support.ConnectApp.Host
                 ["type"] = Type,
                 ["pick"] = Pick,
                 ["check"] = Check,
+                ["swipe"] = Swipe,
                 ["back"] = arg => Back(),
                 ["offline"] = arg => Network(false),
                 ["online"] = arg => Network(true),
@@ -269,6 +270,10 @@ namespace Obrefen.Support.ConnectApp.Host
                     }
                     return;
             }
+            if (name != null && element is View area && area.GestureRecognizers.Count > 0)
+            {
+                Add("Area", string.Empty);
+            }
             foreach (var child in ((IElementController)element).LogicalChildren)
             {
                 Walk(child, items, indent, names);
@@ -454,6 +459,25 @@ namespace Obrefen.Support.ConnectApp.Host
                 default:
                     return "no check box named " + name;
             }
+        }
+
+        /// <summary>
+        /// A swipe on the carousel on screen: left shows the next item, right the previous one.
+        /// </summary>
+        string Swipe(string direction)
+        {
+            var carousel = Touchable().Select(i => i.Element).OfType<CarouselView>().FirstOrDefault();
+            if (carousel == null)
+            {
+                return "nothing to swipe";
+            }
+            var count = carousel.ItemsSource?.Cast<object>().Count() ?? 0;
+            var position = carousel.Position + (direction == "right" ? -1 : 1);
+            if (position >= 0 && position < count)
+            {
+                carousel.Position = position;
+            }
+            return null;
         }
 
         /// <summary>
