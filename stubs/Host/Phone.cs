@@ -18,6 +18,7 @@ namespace Obrefen.Support.ConnectApp.Host
     /// </summary>
     public class Phone
     {
+        readonly HostPropertyStore storage = new HostPropertyStore();
         Page visiblePage;
         Application app;
 
@@ -31,8 +32,6 @@ namespace Obrefen.Support.ConnectApp.Host
                 Device.PlatformServices = new HostPlatformServices(Loop);
                 Device.Info = new HostDeviceInfo();
                 Device.SetIdiom(tablet ? TargetIdiom.Tablet : TargetIdiom.Phone);
-                DependencyService.Register<ISystemResourcesProvider, HostSystemResources>();
-                DependencyService.RegisterSingleton<IDeserializer>(new HostPropertyStore());
                 MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (page, alert) => Alerts.Add(alert));
                 AppDomain.CurrentDomain.UnhandledException += (sender, e) =>
                 {
@@ -72,11 +71,27 @@ namespace Obrefen.Support.ConnectApp.Host
         {
             Loop.Invoke(() =>
             {
+                NewProcess();
                 B2CAuthenticationService.UiParent = this;
                 DependencyService.Get<IAnalyticsService>().PushFirebaseScreen("launch_screen");
                 app = new App();
                 app.SendStart();
             });
+        }
+
+        /// <summary>
+        /// A launch starts a new process: Forms' dependency service begins empty and finds the
+        /// [assembly: Dependency] services again, and the platform's own are registered anew.
+        /// </summary>
+        void NewProcess()
+        {
+            var type = typeof(DependencyService);
+            const System.Reflection.BindingFlags flags = System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic;
+            ((System.Collections.IList)type.GetField("DependencyTypes", flags).GetValue(null)).Clear();
+            ((System.Collections.IDictionary)type.GetField("DependencyImplementations", flags).GetValue(null)).Clear();
+            type.GetField("s_initialized", flags).SetValue(null, false);
+            DependencyService.Register<ISystemResourcesProvider, HostSystemResources>();
+            DependencyService.RegisterSingleton<IDeserializer>(storage);
         }
 
         /// <summary>
@@ -93,6 +108,7 @@ namespace Obrefen.Support.ConnectApp.Host
                     PopupNavigation.Instance.PopAsync();
                 }
                 Alerts.Clear();
+                Acr.UserDialogs.UserDialogs.Instance.HideLoading();
                 visiblePage?.SendDisappearing();
                 visiblePage = null;
             });

@@ -29,6 +29,7 @@ namespace Obrefen.Support.ConnectApp.Host
             public int Indent;
             public ListView List;
             public int Row = -1;
+            public Action Tap;
         }
 
         readonly Phone phone;
@@ -47,6 +48,7 @@ namespace Obrefen.Support.ConnectApp.Host
                 ["pick"] = Pick,
                 ["check"] = Check,
                 ["swipe"] = Swipe,
+                ["agent"] = Agent,
                 ["back"] = arg => Back(),
                 ["offline"] = arg => Network(false),
                 ["online"] = arg => Network(true),
@@ -236,7 +238,10 @@ namespace Obrefen.Support.ConnectApp.Host
                     return;
                 case ListView list:
                     var cells = list.TemplatedItems;
-                    for (var row = 0; row < cells.Count; row++)
+                    var rowItems = list.ItemsSource?.Cast<object>().ToList();
+                    // A list turned upside down shows its first row at the bottom.
+                    var rows = Enumerable.Range(0, cells.Count);
+                    foreach (var row in list.Rotation == 180 ? rows.Reverse() : rows)
                     {
                         var cell = cells[row];
                         if (appeared.Add(cell))
@@ -244,17 +249,20 @@ namespace Obrefen.Support.ConnectApp.Host
                             list.SendCellAppearing(cell);
                             cell.SendAppearing();
                         }
-                        items.Add(new Item { Element = cell, Kind = "Row", Text = (cell as TextCell)?.Text ?? row.ToString(), Indent = indent, List = list, Row = row });
+                        var chatMessage = rowItems?.ElementAtOrDefault(row) as Models.ChatMessage;
+                        var sender = string.IsNullOrEmpty(chatMessage?.ChatBubbleColor) ? chatMessage?.User : $"{chatMessage.User} [{chatMessage.ChatBubbleColor}]";
+                        items.Add(new Item { Element = cell, Kind = "Row", Text = (cell as TextCell)?.Text ?? sender ?? row.ToString(), Indent = indent, List = list, Row = row });
                         if (cell is ViewCell viewCell && viewCell.View != null)
                         {
                             AddNames(viewCell, names);
                             Walk(viewCell.View, items, indent + 1, names);
                         }
+                        AddBubbleActions(cell, items, indent + 1);
                     }
                     foreach (var item in items.Where(i => i.Indent > indent && i.List == null && IsIn(i.Element, list)))
                     {
                         item.List = list;
-                        item.Row = cells.IndexOf((Cell)Ancestors(item.Element).First(a => a is Cell));
+                        item.Row = cells.IndexOf(new[] { item.Element }.Concat(Ancestors(item.Element)).OfType<Cell>().First());
                     }
                     return;
                 case CarouselView carousel:
@@ -277,6 +285,50 @@ namespace Obrefen.Support.ConnectApp.Host
             foreach (var child in ((IElementController)element).LogicalChildren)
             {
                 Walk(child, items, indent, names);
+            }
+        }
+
+        /// <summary>
+        /// What Android's incoming-bubble renderer adds to an agent's bubble: its links and, until
+        /// one of them is tapped, its buttons, doing what the renderer's clicks do.
+        /// </summary>
+        static void AddBubbleActions(Cell cell, List<Item> items, int indent)
+        {
+            if (!(cell is Views.Cells.IncomingViewCell) || !(cell.BindingContext is Models.ChatMessage message) || message.AgentResponse == null)
+            {
+                return;
+            }
+            var links = (message.Text ?? string.Empty).Split("\t\n ".ToCharArray())
+                .Where(w => w.StartsWith("http://", StringComparison.OrdinalIgnoreCase) || w.StartsWith("https://", StringComparison.OrdinalIgnoreCase) || w.StartsWith("www.", StringComparison.OrdinalIgnoreCase));
+            foreach (var link in links)
+            {
+                var address = link.StartsWith("www.", StringComparison.OrdinalIgnoreCase) ? "https://" + link : link;
+                items.Add(new Item { Element = cell, Kind = "Link", Text = link, Indent = indent, Tap = () => message.Execute?.Invoke(address) });
+            }
+            if (message.AgentResponse is Message.Response.TextButtonMessageResponse card && !card.Buttons.Any(b => b.IsClicked))
+            {
+                foreach (var button in card.Buttons)
+                {
+                    var label = button.Action.ActionLabel;
+                    var link = label.Contains("|") ? label.Replace("{", "").Replace("}", "").Split('|') : null;
+                    items.Add(new Item
+                    {
+                        Element = cell,
+                        Kind = "Button",
+                        Text = link == null ? label : link[0],
+                        Indent = indent,
+                        Tap = () =>
+                        {
+                            if (link != null)
+                            {
+                                message.Execute?.Invoke(button.Action.ActionToResponse.Replace("{", "").Replace("}", "").Split('|').Last());
+                                return;
+                            }
+                            message.ChatPageViewModel.SendMessage(button.Action.ActionToResponse);
+                            card.Buttons.ForEach(b => b.IsClicked = true);
+                        }
+                    });
+                }
             }
         }
 
@@ -353,6 +405,11 @@ namespace Obrefen.Support.ConnectApp.Host
             if (item.Element is VisualElement visual && !visual.IsEnabled)
             {
                 return "disabled: " + text;
+            }
+            if (item.Tap != null)
+            {
+                item.Tap();
+                return null;
             }
             switch (item.Element)
             {
@@ -458,6 +515,38 @@ namespace Obrefen.Support.ConnectApp.Host
                     return null;
                 default:
                     return "no check box named " + name;
+            }
+        }
+
+        string agentName = "VirtualAgent";
+
+        /// <summary>
+        /// The other side of the app's chat channel: "join NAME" and "leave NAME" change its
+        /// members, "last" shows the last message on it, any other text is posted as a message by
+        /// the member who joined last (or the virtual agent).
+        /// </summary>
+        string Agent(string arg)
+        {
+            var channel = Com.Twilio.Chat.ChatService.LastChannelSid;
+            if (channel == null)
+            {
+                return "no chat channel is open";
+            }
+            var parts = arg.Split(new[] { ' ' }, 2);
+            var rest = parts.Length > 1 ? parts[1] : string.Empty;
+            switch (parts[0])
+            {
+                case "join":
+                    agentName = rest;
+                    return Com.Twilio.Chat.ChatService.Join(channel, rest) ? null : rest + " is already on the channel";
+                case "leave":
+                    return Com.Twilio.Chat.ChatService.Leave(channel, rest) ? null : rest + " is not on the channel";
+                case "last":
+                    var last = Com.Twilio.Chat.ChatService.MessagesOf(channel).LastOrDefault();
+                    return last == null ? "no message yet" : last.Author + ": " + last.MessageBody;
+                default:
+                    Com.Twilio.Chat.ChatService.Post(channel, agentName, arg);
+                    return null;
             }
         }
 

@@ -59,16 +59,15 @@ namespace Rg.Plugins.Popup.Services
             }
 
             /// <summary>
-            /// The pushed page appears over the current page, which keeps its own state, as on a phone.
+            /// The pushed page appears over the current page, which keeps its own state and gets no
+            /// Disappearing, as on a phone.
             /// </summary>
             public Task PushAsync(PopupPage page, bool animate = true)
             {
                 return OnMainThread(() =>
                 {
-                    if (page.Parent == null)
-                    {
-                        page.Parent = Application.Current;
-                    }
+                    // The popup's parent is the app's main page, whose navigation its handlers use.
+                    page.Parent = Application.Current.MainPage;
                     stack.Add(page);
                     page.SendAppearing();
                 });

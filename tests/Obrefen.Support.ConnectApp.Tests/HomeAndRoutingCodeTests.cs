@@ -45,7 +45,7 @@ namespace Obrefen.Support.ConnectApp.Tests
             phone.Run("tap Order supplies");
 
             Assert.IsType<ChatPage>(phone.Read(Phone.CurrentPage));
-            Assert.Equal("Order supplies", App.FirstMessage);
+            Assert.Equal("Order supplies", phone.Messages().Last().Text);
         }
 
         [Fact]
@@ -60,7 +60,7 @@ namespace Obrefen.Support.ConnectApp.Tests
 
             phone.Run("type Search.. My printer is offline", "tap SendIcon");
             Assert.IsType<ChatPage>(phone.Read(Phone.CurrentPage));
-            Assert.Equal("My printer is offline", App.FirstMessage);
+            Assert.Equal("My printer is offline", phone.Messages().Last().Text);
         }
 
         [Fact]

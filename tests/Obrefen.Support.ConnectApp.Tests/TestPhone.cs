@@ -1,5 +1,9 @@
 using System;
+using System.Linq;
+using Autofac;
 using Obrefen.Support.ConnectApp.Host;
+using Obrefen.Support.ConnectApp.Models;
+using Obrefen.Support.ConnectApp.ViewModels;
 
 namespace Obrefen.Support.ConnectApp.Tests
 {
@@ -32,6 +36,18 @@ namespace Obrefen.Support.ConnectApp.Tests
         public string Show() => Screen.Show();
 
         public T Read<T>(Func<T> read) => Phone.Loop.Invoke(read);
+
+        public ChatPageViewModel Chat => Read(() => App.Container.Resolve<ChatPageViewModel>());
+
+        /// <summary>
+        /// The chat's messages, oldest first.
+        /// </summary>
+        public ChatMessage[] Messages() => Read(() => Chat.Messages.Reverse().ToArray());
+
+        /// <summary>
+        /// The body of the last message on the app's chat channel.
+        /// </summary>
+        public string LastOnChannel() => Com.Twilio.Chat.ChatService.MessagesOf(Com.Twilio.Chat.ChatService.LastChannelSid).LastOrDefault()?.MessageBody;
 
         /// <summary>
         /// Past the first screens as a guest, on the main page.

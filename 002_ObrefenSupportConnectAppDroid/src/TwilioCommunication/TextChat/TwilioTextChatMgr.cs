@@ -1,18 +1,18 @@
 using System;
 using System.Threading.Tasks;
-using Android.App;
 using Autofac;
-using Java.Lang;
 using Microsoft.AppCenter.Analytics;
 using Microsoft.AppCenter.Crashes;
 using Newtonsoft.Json;
-using Plugin.Media;
 using Xamarin.Forms;
+using Obrefen.Support.ConnectApp.Droid.TwilioCommunication.TextChat;
 using Obrefen.Support.ConnectApp.Droid.TwilioCommunication.TextChat.CallbackListeners;
 using Obrefen.Support.ConnectApp.Interface;
 using Obrefen.Support.ConnectApp.Message;
 using Obrefen.Support.ConnectApp.Models;
 using Obrefen.Support.ConnectApp.ViewModels;
+
+[assembly: Dependency(typeof(TwilioTextChatMgr))]
 
 namespace Obrefen.Support.ConnectApp.Droid.TwilioCommunication.TextChat
 {

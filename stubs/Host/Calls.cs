@@ -1,0 +1,150 @@
+// Stand-ins of the phone's call devices: no camera, microphone or media room here. The room request goes over the real chat manager as on the phone, and the call counts as connected once its page opens.
+using System;
+using Autofac;
+using Obrefen.Support.ConnectApp.Host;
+using Obrefen.Support.ConnectApp.Interface;
+using Obrefen.Support.ConnectApp.Message;
+using Obrefen.Support.ConnectApp.ViewModels;
+using Xamarin.Forms;
+
+[assembly: Dependency(typeof(HostVideoChat))]
+[assembly: Dependency(typeof(HostAudioCall))]
+
+namespace Obrefen.Support.ConnectApp.Host
+{
+    public class HostVideoChat : ITwilioVideoChat
+    {
+        Action execute;
+
+        public string SessionToken { get; set; }
+        public bool IsSessionInitialized => false;
+        public string RoomName { get; set; }
+        public bool MuteVideo { get; set; }
+        public bool MuteAudio { get; set; }
+        public bool IsAgentInitiatedCall { get; set; }
+        public bool ThumbnailClicked { get; set; }
+        public bool IsVideoCallInprogress { get; set; }
+        public bool IsPermissionGranted { get; set; }
+        public bool IsMessageReceived { get; set; }
+
+        public void Initialize(string sessiontoken, bool muteVideo, bool muteAudio, bool thumbnailClicked)
+        {
+            SessionToken = sessiontoken;
+            MuteVideo = muteVideo;
+            MuteAudio = muteAudio;
+            ThumbnailClicked = thumbnailClicked;
+        }
+
+        public void JoinVConfRoom() => IsVideoCallInprogress = true;
+
+        public void DisableAudio() => MuteAudio = true;
+
+        public void EnableAudio() => MuteAudio = false;
+
+        public void DisableLocalVideoFeed() => MuteVideo = true;
+
+        public void EnableLocalVideoFeed() => MuteVideo = false;
+
+        /// <summary>
+        /// Camera and microphone rights count as granted. Without a room name the customer starts
+        /// the call: the room request is sent and the call starts once it is delivered.
+        /// </summary>
+        public void StartConferenceIfPermissionGranted(Action action, string AgentInitiatedRoomName)
+        {
+            IsPermissionGranted = true;
+            execute = action;
+            if (string.IsNullOrEmpty(AgentInitiatedRoomName))
+            {
+                IsAgentInitiatedCall = false;
+                App.Container.Resolve<ChatPageViewModel>().IsAgentInitiatedPopup = false;
+                DependencyService.Resolve<ITwilioTextChat>().SendMessage(TwilioChatMessage.GetConfRoomCreationMessage(true));
+            }
+            else
+            {
+                RoomName = AgentInitiatedRoomName;
+                IsAgentInitiatedCall = true;
+                Connect();
+            }
+        }
+
+        public void OnRoomDetailsSentSuccess()
+        {
+            var viewmodel = App.Container.Resolve<ChatPageViewModel>();
+            if (viewmodel.AudioOverVideoEnabled)
+            {
+                MuteVideo = viewmodel.CurrentCallType != ChatPageViewModel.ConferenceChannel.Video;
+                MuteAudio = false;
+            }
+            Connect();
+        }
+
+        public void CloseSession()
+        {
+            IsVideoCallInprogress = false;
+            RoomName = string.Empty;
+        }
+
+        void Connect()
+        {
+            IsVideoCallInprogress = true;
+            execute?.Invoke();
+        }
+    }
+
+    public class HostAudioCall : ITwilioAudioCall
+    {
+        Action execute;
+
+        public string SessionToken { get; set; }
+        public bool IsSessionInitialized => false;
+        public string ConferenceId { get; set; }
+        public string AgentName { get; set; }
+        public string AudioToken { get; set; }
+        public bool MuteAudio { get; set; }
+        public bool IsAudioCallInprogress { get; set; }
+        public bool IsSessionCLosedAudio { get; set; }
+
+        public void Initialize(string audioToken, bool muteAudio)
+        {
+            AudioToken = audioToken;
+            MuteAudio = muteAudio;
+        }
+
+        /// <summary>
+        /// The microphone right counts as granted. Without a conference id the customer starts
+        /// the call: the room request is sent and the call starts once it is delivered.
+        /// </summary>
+        public void StartAudioConference(Action action, string AgentInitiatedConfId)
+        {
+            execute = action;
+            if (string.IsNullOrEmpty(AgentInitiatedConfId))
+            {
+                DependencyService.Resolve<ITwilioTextChat>().SendMessage(TwilioChatMessage.GetConfRoomCreationMessage(false));
+            }
+            else
+            {
+                ConferenceId = AgentInitiatedConfId;
+                Connect();
+            }
+        }
+
+        public void OnRoomDetailsSentSuccess() => Connect();
+
+        public void Disconnect() => CloseSession();
+
+        public void CloseSession()
+        {
+            IsAudioCallInprogress = false;
+            IsSessionCLosedAudio = true;
+            MuteAudio = true;
+            ConferenceId = string.Empty;
+        }
+
+        void Connect()
+        {
+            IsAudioCallInprogress = true;
+            IsSessionCLosedAudio = false;
+            execute?.Invoke();
+        }
+    }
+}
