@@ -71,12 +71,30 @@ namespace Obrefen.Support.ConnectApp.Host
         {
             Loop.Invoke(() =>
             {
+                EndProcess();
                 NewProcess();
                 B2CAuthenticationService.UiParent = this;
                 DependencyService.Get<IAnalyticsService>().PushFirebaseScreen("launch_screen");
                 app = new App();
                 app.SendStart();
             });
+        }
+
+        /// <summary>
+        /// The app that ran before (on this phone or another) ends with its process: its chat's
+        /// timers stop, so they no longer act on the app that runs now.
+        /// </summary>
+        static void EndProcess()
+        {
+            if (App.Container == null)
+            {
+                return;
+            }
+            var chat = Autofac.ResolutionExtensions.Resolve<ViewModels.ChatPageViewModel>(App.Container);
+            foreach (var field in typeof(ViewModels.ChatPageViewModel).GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic))
+            {
+                (field.GetValue(chat) as System.Timers.Timer)?.Dispose();
+            }
         }
 
         /// <summary>

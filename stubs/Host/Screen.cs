@@ -45,10 +45,12 @@ namespace Obrefen.Support.ConnectApp.Host
             {
                 ["tap"] = Tap,
                 ["type"] = Type,
+                ["write"] = arg => { var said = Type(arg); typed = null; return said; },
                 ["pick"] = Pick,
                 ["check"] = Check,
                 ["swipe"] = Swipe,
                 ["agent"] = Agent,
+                ["photo"] = path => { Xamarin.Essentials.MediaPicker.NextPhoto = path; return null; },
                 ["back"] = arg => Back(),
                 ["offline"] = arg => Network(false),
                 ["online"] = arg => Network(true),
@@ -85,6 +87,12 @@ namespace Obrefen.Support.ConnectApp.Host
                 said = phone.Loop.Invoke(() => command(arg));
             }
             phone.Loop.Settle();
+            if (typed != null)
+            {
+                // The user has typed and seen what the app made of it; now the keyboard's Enter.
+                phone.Loop.Invoke(Complete);
+                phone.Loop.Settle();
+            }
             return said;
         }
 
@@ -202,6 +210,9 @@ namespace Obrefen.Support.ConnectApp.Host
                 case Button button:
                     Add("Button", button.Text);
                     return;
+                case Renderer.CustomImageButton imageButton:
+                    Add("ImageButton", imageButton.Text);
+                    return;
                 case ImageButton imageButton:
                     Add("ImageButton", Source(imageButton.Source));
                     return;
@@ -252,6 +263,10 @@ namespace Obrefen.Support.ConnectApp.Host
                         var chatMessage = rowItems?.ElementAtOrDefault(row) as Models.ChatMessage;
                         var sender = string.IsNullOrEmpty(chatMessage?.ChatBubbleColor) ? chatMessage?.User : $"{chatMessage.User} [{chatMessage.ChatBubbleColor}]";
                         items.Add(new Item { Element = cell, Kind = "Row", Text = (cell as TextCell)?.Text ?? sender ?? row.ToString(), Indent = indent, List = list, Row = row });
+                        if (AddArticles(cell, items, indent + 1))
+                        {
+                            continue;
+                        }
                         if (cell is ViewCell viewCell && viewCell.View != null)
                         {
                             AddNames(viewCell, names);
@@ -294,6 +309,11 @@ namespace Obrefen.Support.ConnectApp.Host
         /// </summary>
         static void AddBubbleActions(Cell cell, List<Item> items, int indent)
         {
+            if (cell is Views.Cells.OutgoingTextImageCell && cell.BindingContext is Models.ChatMessage sent)
+            {
+                // Android's image-bubble renderer opens the sent image when its text is tapped.
+                items.Add(new Item { Element = cell, Kind = "Link", Text = sent.Text, Indent = indent, Tap = () => sent.ChatPageViewModel.OpenImage(sent.SharedURLPath) });
+            }
             if (!(cell is Views.Cells.IncomingViewCell) || !(cell.BindingContext is Models.ChatMessage message) || message.AgentResponse == null)
             {
                 return;
@@ -332,6 +352,39 @@ namespace Obrefen.Support.ConnectApp.Host
             }
         }
 
+        /// <summary>
+        /// What Android's article renderer draws for an article list: its title and each article's
+        /// short title (purple once visited), a tap opening the article and reporting the click
+        /// and the view.
+        /// </summary>
+        static bool AddArticles(Cell cell, List<Item> items, int indent)
+        {
+            if (!(cell is Views.Cells.HyperLinkArticalsViewCell) || !(cell.BindingContext is Models.ChatMessage message)
+                || !(message.AgentResponse is Message.Response.HyperLinkArticalMessageResponse list))
+            {
+                return false;
+            }
+            items.Add(new Item { Element = cell, Kind = "Label", Text = string.Format(Resources.TranslationHelper.Translate("TopArticlesTitle", System.Globalization.CultureInfo.CurrentCulture), list.articalListActions.Count), Indent = indent });
+            foreach (var article in list.articalListActions)
+            {
+                items.Add(new Item
+                {
+                    Element = cell,
+                    Kind = "Link",
+                    Text = article.documentShortTitle + (article.IsClicked ? " (visited)" : string.Empty),
+                    Indent = indent,
+                    Tap = () =>
+                    {
+                        article.IsClicked = true;
+                        message.Execute?.Invoke(article.documentUrl);
+                        message.ChatPageViewModel.RegisterCoveoArticleClick(article);
+                        message.ChatPageViewModel.RegisterCoveoArticleView(article);
+                    }
+                });
+            }
+            return true;
+        }
+
         static bool IsIn(Element element, Element ancestor) => Ancestors(element).Contains(ancestor);
 
         static IEnumerable<Element> Ancestors(Element element)
@@ -343,7 +396,9 @@ namespace Obrefen.Support.ConnectApp.Host
         }
 
         /// <summary>
-        /// The x:Names of the element's XAML name scope, by element.
+        /// The names of the element's views, by view: the x:Names of its XAML name scope, and for a
+        /// page, cell or view of the app the fields that hold its views, as a view built in code
+        /// names them.
         /// </summary>
         static void AddNames(Element element, Dictionary<object, string> names)
         {
@@ -353,6 +408,16 @@ namespace Obrefen.Support.ConnectApp.Host
                 foreach (var pair in scopeNames)
                 {
                     names[pair.Value] = pair.Key;
+                }
+            }
+            if (element.GetType().Assembly == typeof(App).Assembly)
+            {
+                foreach (var field in element.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+                {
+                    if (field.GetValue(element) is Element view && !names.ContainsKey(view))
+                    {
+                        names[view] = field.Name;
+                    }
                 }
             }
         }
@@ -379,7 +444,9 @@ namespace Obrefen.Support.ConnectApp.Host
 
         static Item Find(IEnumerable<Item> items, string text, Func<Item, bool> kind = null)
         {
-            var candidates = items.Where(i => kind == null || kind(i)).ToList();
+            // Buttons and links before other matches, and of those the lowest on screen (the newest
+            // in a chat) first.
+            var candidates = items.Where(i => kind == null || kind(i)).Reverse().OrderBy(i => i.Kind.Contains("Button") || i.Kind == "Link" ? 0 : 1).ToList();
             return candidates.FirstOrDefault(i => i.Text == text || i.Name == text || i.Element.AutomationId == text)
                 ?? candidates.FirstOrDefault(i => i.Text != null && i.Text.Contains(text));
         }
@@ -402,7 +469,7 @@ namespace Obrefen.Support.ConnectApp.Host
             {
                 return "nothing to tap: " + text;
             }
-            if (item.Element is VisualElement visual && !visual.IsEnabled)
+            if (new[] { item.Element }.Concat(Ancestors(item.Element)).OfType<VisualElement>().Any(v => !v.IsEnabled))
             {
                 return "disabled: " + text;
             }
@@ -450,25 +517,42 @@ namespace Obrefen.Support.ConnectApp.Host
             return "nothing happens on " + text;
         }
 
+        /// <summary>
+        /// NAME is the input's x:Name or its placeholder, which may hold spaces: the longest that
+        /// begins the argument wins, and the rest is the text.
+        /// </summary>
         string Type(string arg)
         {
-            var parts = arg.Split(new[] { ' ' }, 2);
-            var value = parts.Length > 1 ? parts[1] : string.Empty;
-            var item = Find(Touchable(), parts[0], i => i.Element is InputView);
-            var input = item?.Element as InputView;
-            var placeholder = Touchable().FirstOrDefault(i => i.Element is InputView view && view.Placeholder == parts[0]);
-            input = input ?? placeholder?.Element as InputView;
+            var match = Touchable().Where(i => i.Element is InputView).Reverse()
+                .SelectMany(i => new[] { i.Name, ((InputView)i.Element).Placeholder }
+                    .Where(key => !string.IsNullOrEmpty(key) && (arg == key || arg.StartsWith(key + " ")))
+                    .Select(key => (Input: (InputView)i.Element, Key: key)))
+                .OrderByDescending(m => m.Key.Length)
+                .FirstOrDefault();
+            var input = match.Input;
             if (input == null)
             {
-                return "no entry named " + parts[0];
+                return "no entry named " + arg.Split(' ')[0];
             }
+            var value = arg.Length > match.Key.Length ? arg.Substring(match.Key.Length + 1) : string.Empty;
             if (!input.IsEnabled || input.IsReadOnly)
             {
-                return "read-only: " + parts[0];
+                return "read-only: " + match.Key;
             }
             input.SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, true);
             input.Text = value;
-            switch (input)
+            typed = input;
+            return null;
+        }
+
+        InputView typed;
+
+        /// <summary>
+        /// Completes the typed input, as the keyboard's Enter does, and leaves it.
+        /// </summary>
+        void Complete()
+        {
+            switch (typed)
             {
                 case Entry entry:
                     entry.SendCompleted();
@@ -480,8 +564,8 @@ namespace Obrefen.Support.ConnectApp.Host
                     searchBar.OnSearchButtonPressed();
                     break;
             }
-            input.SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, false);
-            return null;
+            typed.SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, false);
+            typed = null;
         }
 
         string Pick(string arg)

@@ -42,7 +42,7 @@ namespace Obrefen.Support.ConnectApp.Tests
             Assert.Equal("mobile", (string)request["initiatedBy"]);
             Assert.False(string.IsNullOrEmpty((string)request["botToken"]));
             Assert.True(server.Customers.ContainsKey(phone.Read(() => Constants.ChannelId)));
-            Assert.Equal("2", Preferences.Get("FirstTimeout", "", Constants.UserLevelSettings));
+            Assert.Equal(phone.Phone.Server.Settings.FirstInactiveAlertMinutes, Preferences.Get("FirstTimeout", "", Constants.UserLevelSettings));
         }
 
         [Fact]

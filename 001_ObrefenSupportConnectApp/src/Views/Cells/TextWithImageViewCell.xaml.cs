@@ -26,8 +26,19 @@ namespace Obrefen.Support.ConnectApp.Views.Cells
         {
             InitializeComponent();
             chatpageViewModel = App.Container.Resolve<ChatPageViewModel>();
-            ImageList = chatpageViewModel.ButtonImageInfo;
-            Set();
+        }
+
+        /// <summary>
+        /// Each gallery bubble shows the images of its own message, not the latest gallery's.
+        /// </summary>
+        protected override void OnBindingContextChanged()
+        {
+            base.OnBindingContextChanged();
+            ImageList = ((BindingContext as ChatMessage)?.AgentResponse as Message.Response.ImageGalleryResponse)?.ButtonImageList;
+            if (ImageList != null)
+            {
+                Set();
+            }
         }
 
         private void Set()
