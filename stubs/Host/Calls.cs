@@ -1,4 +1,4 @@
-// Stand-ins of the phone's call devices: no camera, microphone or media room here. The room request goes over the real chat manager as on the phone, and the call counts as connected once its page opens.
+// Stand-ins of the phone's call devices and call screens (Android's TwilioVideoChatMgr with its video call renderer, an ITwilioAudioCall with its audio call renderer): no camera, microphone or media room here. Rights count as granted, the room request goes over the real chat manager as on the phone, and the call counts as connected once its page opens.
 using System;
 using Autofac;
 using Obrefen.Support.ConnectApp.Host;
@@ -89,6 +89,50 @@ namespace Obrefen.Support.ConnectApp.Host
             IsVideoCallInprogress = true;
             execute?.Invoke();
         }
+
+        /// <summary>
+        /// The call screen's end button: the call ends and the user is back in the chat.
+        /// </summary>
+        public void HangUp()
+        {
+            var viewmodel = App.Container.Resolve<ChatPageViewModel>();
+            if (viewmodel.AudioOverVideoEnabled)
+            {
+                viewmodel.IsAudioEnded = viewmodel.CurrentCallType == ChatPageViewModel.ConferenceChannel.Voice;
+                viewmodel.CurrentCallType = ChatPageViewModel.ConferenceChannel.None;
+            }
+            IsVideoCallInprogress = false;
+            viewmodel.NavigateToChatFromVideoPage();
+            LeftRoom(viewmodel);
+        }
+
+        /// <summary>
+        /// The other side left the room: the call ends; the call screen, if open, closes.
+        /// </summary>
+        public void RoomEnded()
+        {
+            var viewmodel = App.Container.Resolve<ChatPageViewModel>();
+            IsVideoCallInprogress = false;
+            if (viewmodel.IsInChatPage)
+            {
+                viewmodel.HideAudioVideoIsInProgress();
+            }
+            else
+            {
+                viewmodel.NavigateToChatFromVideoPage();
+            }
+            LeftRoom(viewmodel);
+        }
+
+        /// <summary>
+        /// Once out of the room, the next call starts muted, with no room and not as the agent's.
+        /// </summary>
+        void LeftRoom(ChatPageViewModel viewmodel)
+        {
+            MuteAudio = MuteVideo = true;
+            RoomName = string.Empty;
+            viewmodel.IsAgentInitiatedPopup = false;
+        }
     }
 
     public class HostAudioCall : ITwilioAudioCall
@@ -145,6 +189,23 @@ namespace Obrefen.Support.ConnectApp.Host
             IsAudioCallInprogress = true;
             IsSessionCLosedAudio = false;
             execute?.Invoke();
+        }
+
+        /// <summary>
+        /// The call ends, by the call screen's end button or by the other side; the call screen,
+        /// if open, closes.
+        /// </summary>
+        public void CallEnded()
+        {
+            var viewmodel = App.Container.Resolve<ChatPageViewModel>();
+            var screenOpen = !IsSessionCLosedAudio;
+            CloseSession();
+            viewmodel.IsRecordAudio = true;
+            if (screenOpen && !viewmodel.IsInChatPage)
+            {
+                viewmodel.NavigateToChatFromAudioPage();
+            }
+            viewmodel.HideAudioVideoIsInProgress();
         }
     }
 }

@@ -171,7 +171,31 @@ namespace Obrefen.Support.ConnectApp.Host
                 items.Add(new Item { Element = toolbarItem, Kind = "ToolbarItem", Text = toolbarItem.Text ?? (toolbarItem.IconImageSource as FileImageSource)?.File });
             }
             Walk(page, items, 0, names);
+            AddCallControls(page, items);
             return items;
+        }
+
+        /// <summary>
+        /// What Android's call screens show: the call and its buttons, doing what their clicks do.
+        /// </summary>
+        static void AddCallControls(Page page, List<Item> items)
+        {
+            var chat = Autofac.ResolutionExtensions.Resolve<ViewModels.ChatPageViewModel>(App.Container);
+            if (page is Views.VideoChatPage && DependencyService.Resolve<Interface.ITwilioVideoChat>() is HostVideoChat video)
+            {
+                items.Add(new Item { Element = page, Kind = "Label", Text = $"Call in room {video.RoomName}: microphone {(video.MuteAudio ? "off" : "on")}, camera {(video.MuteVideo ? "off" : "on")}" });
+                items.Add(new Item { Element = page, Kind = "Button", Text = "Mute", Tap = () => video.MuteAudio = !video.MuteAudio });
+                items.Add(new Item { Element = page, Kind = "Button", Text = "Camera", Tap = () => video.MuteVideo = !video.MuteVideo });
+                items.Add(new Item { Element = page, Kind = "Button", Text = "Chat", Tap = () => chat.NavigateToChatFromVideoPage() });
+                items.Add(new Item { Element = page, Kind = "Button", Text = "End call", Tap = video.HangUp });
+            }
+            if (page is Views.AudioCallPage && DependencyService.Resolve<Interface.ITwilioAudioCall>() is HostAudioCall audio)
+            {
+                items.Add(new Item { Element = page, Kind = "Label", Text = $"Call with {audio.AgentName} in conference {audio.ConferenceId}: microphone {(audio.MuteAudio ? "off" : "on")}, recorded {chat.IsRecordAudio}" });
+                items.Add(new Item { Element = page, Kind = "Button", Text = "Mute", Tap = () => audio.MuteAudio = !audio.MuteAudio });
+                items.Add(new Item { Element = page, Kind = "Button", Text = "Chat", Tap = () => { audio.IsSessionCLosedAudio = true; chat.NavigateToChatFromAudioPage(); } });
+                items.Add(new Item { Element = page, Kind = "Button", Text = "End call", Tap = audio.CallEnded });
+            }
         }
 
         List<Item> Items(Page page)
@@ -630,8 +654,38 @@ namespace Obrefen.Support.ConnectApp.Host
                     return last == null ? "no message yet" : last.Author + ": " + last.MessageBody;
                 default:
                     Com.Twilio.Chat.ChatService.Post(channel, agentName, arg);
+                    EndCallOnTheAgentsSide(arg);
                     return null;
             }
+        }
+
+        /// <summary>
+        /// An agent ends a call from their console, which leaves the media room and tells the chat
+        /// with an "ended" text: the phone's call devices see the room end.
+        /// </summary>
+        static void EndCallOnTheAgentsSide(string message)
+        {
+            string label = null;
+            try
+            {
+                label = (string)Newtonsoft.Json.Linq.JObject.Parse(message).SelectToken("payload.actions[0][0].actionLabel");
+            }
+            catch (Newtonsoft.Json.JsonReaderException)
+            {
+            }
+            // Queued behind the text's delivery, so the app reads the text first, as on a phone.
+            Device.BeginInvokeOnMainThread(() =>
+            {
+                if (label == "Video ended" || label == "Audio/Video ended")
+                {
+                    (DependencyService.Resolve<Interface.ITwilioVideoChat>() as HostVideoChat)?.RoomEnded();
+                }
+                var audio = DependencyService.Resolve<Interface.ITwilioAudioCall>() as HostAudioCall;
+                if ((label == "Audio ended" || label == "Audio/Video ended") && audio != null && audio.IsAudioCallInprogress)
+                {
+                    audio.CallEnded();
+                }
+            });
         }
 
         /// <summary>

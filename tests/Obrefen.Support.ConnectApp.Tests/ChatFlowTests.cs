@@ -15,8 +15,6 @@ namespace Obrefen.Support.ConnectApp.Tests
 {
     public class ChatFlowTests
     {
-        const string Form = "agent {\"payload\":{\"type\":\"form\",\"actions\":[[{\"actionType\":\"text\",\"actionToResponse\":\"Please fill in the form.\"}]]},\"from\":\"VirtualAgent\",\"botPrefix\":\"nlp_\"CUSTOM}";
-
         static string Prompt(bool autoPopulate) =>
             "agent {\"payload\":{\"type\":\"text_msg\",\"actions\":[[{\"actionType\":\"text\",\"actionLabel\":\"Tell me.\"}]]},\"from\":\"VirtualAgent\",\"botPrefix\":\"nlp_\","
             + "\"customTextBox\":{\"showTextboxName\":true,\"autoPopulate\":" + (autoPopulate ? "true" : "false") + "}}";
@@ -34,14 +32,8 @@ namespace Obrefen.Support.ConnectApp.Tests
         static TestPhone AtTheForm(string entitlement = null)
         {
             var phone = TestPhone.AsGuest();
-            phone.Run("tap Talk to a live agent", Form.Replace("CUSTOM", entitlement == null ? "" : ",\"customTextBox\":{\"entitlement\":\"" + entitlement + "\"}"));
+            phone.Run("tap Talk to a live agent", TestPhone.Form.Replace("CUSTOM", entitlement == null ? "" : ",\"customTextBox\":{\"entitlement\":\"" + entitlement + "\"}"));
             return phone;
-        }
-
-        static void FillTheForm(TestPhone phone, string serial = "PP3100777")
-        {
-            phone.Run("type UserName Ana Ruiz", "type PhoneNumber 555 0100 123", "type EmailId ana.ruiz@example.com", "type ProductSerialNo " + serial,
-                "tap ModelNo", "write SearchContent Obrefen P", "tap Obrefen PrintPro 3100", "type ProblemStatement The printer jams");
         }
 
         [Fact]
@@ -67,7 +59,7 @@ namespace Obrefen.Support.ConnectApp.Tests
         public void TheFormIsPrefilledForASignedInUserAndItsIdentityLocked()
         {
             var phone = new TestPhone();
-            phone.Run("tap Next", "tap Sign in", "tap Talk to a live agent", Form.Replace("CUSTOM", ""));
+            phone.Run("tap Next", "tap Sign in", "tap Talk to a live agent", TestPhone.Form.Replace("CUSTOM", ""));
 
             var screen = phone.Show();
             Assert.Contains("Entry UserName: Ana Ruiz [] (disabled)", screen);
@@ -124,7 +116,7 @@ namespace Obrefen.Support.ConnectApp.Tests
         public void SendingTheFormPostsItAndShowsTheQueueNoticeAndTheCallButtons()
         {
             var phone = AtTheForm();
-            FillTheForm(phone);
+            phone.FillTheForm();
 
             phone.Run("tap SubmitButton");
 
@@ -148,7 +140,7 @@ namespace Obrefen.Support.ConnectApp.Tests
                 settings.ShowEstimatedWaitTime = showWaitTime;
                 settings.Closes = closes;
                 var phone = AtTheForm();
-                FillTheForm(phone);
+                phone.FillTheForm();
 
                 phone.Run("tap SubmitButton");
 
@@ -194,7 +186,7 @@ namespace Obrefen.Support.ConnectApp.Tests
             {
                 settings.PeriodicMessageSeconds = "1";
                 var phone = AtTheForm();
-                FillTheForm(phone);
+                phone.FillTheForm();
                 phone.Run("tap SubmitButton", "wait 2500");
                 var periodic = JObject.Parse(phone.LastOnChannel());
                 Assert.Equal("nlp_PeriodicMessageHit", (string)periodic["message"]);

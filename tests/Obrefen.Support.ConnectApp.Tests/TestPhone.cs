@@ -49,6 +49,29 @@ namespace Obrefen.Support.ConnectApp.Tests
         /// </summary>
         public string LastOnChannel() => Com.Twilio.Chat.ChatService.MessagesOf(Com.Twilio.Chat.ChatService.LastChannelSid).LastOrDefault()?.MessageBody;
 
+        public const string Form = "agent {\"payload\":{\"type\":\"form\",\"actions\":[[{\"actionType\":\"text\",\"actionToResponse\":\"Please fill in the form.\"}]]},\"from\":\"VirtualAgent\",\"botPrefix\":\"nlp_\"CUSTOM}";
+
+        /// <summary>
+        /// Fills the live-agent form on screen with good values.
+        /// </summary>
+        public void FillTheForm(string serial = "PP3100777")
+        {
+            Run("type UserName Ana Ruiz", "type PhoneNumber 555 0100 123", "type EmailId ana.ruiz@example.com", "type ProductSerialNo " + serial,
+                "tap ModelNo", "write SearchContent Obrefen P", "tap Obrefen PrintPro 3100", "type ProblemStatement The printer jams");
+        }
+
+        /// <summary>
+        /// A guest who sent the live-agent form, with the agent Jane on the channel.
+        /// </summary>
+        public static TestPhone WithALiveAgent()
+        {
+            var phone = AsGuest();
+            phone.Run("tap Talk to a live agent", Form.Replace("CUSTOM", ""));
+            phone.FillTheForm();
+            phone.Run("tap SubmitButton", "agent join Jane");
+            return phone;
+        }
+
         /// <summary>
         /// Past the first screens as a guest, on the main page.
         /// </summary>

@@ -449,7 +449,10 @@ namespace Obrefen.Support.ConnectApp.Message
                     QueueName = "Support",
                     From = "Customer",
                     Type = isVideoCall ? "video" : "audio",
-                    RoomName = clientVConfRoonName + DependencyService.Resolve<ITwilioTextChat>().GetChannelSid()
+                    // An audio call of its own is an audio conference, which the delivery callback
+                    // tells from a video room by its prefix.
+                    RoomName = (App.Container.Resolve<ChatPageViewModel>().AudioOverVideoEnabled || isVideoCall ? clientVConfRoonName : configManager.AppConfig.ClientAudioConfId)
+                        + DependencyService.Resolve<ITwilioTextChat>().GetChannelSid()
                 };
 
                 // Recording the room or conference id here is what makes ProcessMessage ignore
