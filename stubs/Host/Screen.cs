@@ -86,14 +86,36 @@ namespace Obrefen.Support.ConnectApp.Host
             {
                 said = phone.Loop.Invoke(() => command(arg));
             }
-            phone.Loop.Settle();
+            Render();
             if (typed != null)
             {
                 // The user has typed and seen what the app made of it; now the keyboard's Enter.
                 phone.Loop.Invoke(Complete);
-                phone.Loop.Settle();
+                Render();
             }
             return said;
+        }
+
+        /// <summary>
+        /// Lets the app's work settle and draws the screen, as a renderer does; cells drawn for the
+        /// first time get their Appearing, and the work they start settles too.
+        /// </summary>
+        void Render()
+        {
+            phone.Loop.Settle();
+            var drawn = appeared.Count;
+            phone.Loop.Invoke(() =>
+            {
+                PageItems(Phone.CurrentPage());
+                foreach (var popup in PopupNavigation.Instance.PopupStack)
+                {
+                    Items(popup);
+                }
+            });
+            if (appeared.Count != drawn)
+            {
+                phone.Loop.Settle();
+            }
         }
 
         public string Show() => phone.Loop.Invoke(() => string.Join(Environment.NewLine, Lines()));

@@ -70,7 +70,7 @@ namespace Obrefen.Support.ConnectApp.Tests
         public void TheFormChecksEachFieldBeforeSending()
         {
             var phone = AtTheForm();
-            phone.Run("type UserName Ana 2", "type PhoneNumber 12345", "type EmailId ana@", "type ProductSerialNo PP3100777", "tap SubmitButton");
+            phone.Run("type UserName Ana 2", "type PhoneNumber 12345", "type EmailId ana@", "type ProductSerialNo PP3100777", "type ProblemStatement", "tap SubmitButton");
 
             var screen = phone.Show();
             Assert.Contains("Label UserNameError: Valid Name", screen);
