@@ -28,7 +28,7 @@ namespace Obrefen.Support.ConnectApp.Droid
     /// ConfigurationChanges keeps the activity alive on rotation, so the pending permission
     /// callbacks and flags below are not lost.
     /// </summary>
-    [Activity(Icon = "@mipmap/app_icon", Theme = "@style/Theme.Splash",
+    [Activity(Icon = "@mipmap/app_icon", Theme = "@style/Theme.Splash", MainLauncher = true,
         ConfigurationChanges = ConfigChanges.ScreenSize | ConfigChanges.Orientation)]
     [IntentFilter(new[] { "android.intent.action.VIEW" }, Categories = new[] { "android.intent.category.DEFAULT", "android.intent.category.BROWSABLE" }, DataSchemes = new[] { "xeroxtest", "obrefen" }, DataPath = "/redirect")]
     public class MainActivity : FormsAppCompatActivity

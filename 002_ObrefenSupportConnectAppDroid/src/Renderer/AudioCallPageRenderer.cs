@@ -7,7 +7,6 @@ using Android.Views;
 using Java.Lang;
 using Android.Graphics;
 using Android.Widget;
-using Obrefen.Support.ConnectApp.Resx;
 using TwilioVoice;
 using ArraySet = Android.Support.V4.Util.ArraySet;
 using Android.Support.V7.Widget;
@@ -17,11 +16,11 @@ using Android.Support.V4.Content;
 using Rg.Plugins.Popup.Contracts;
 using Plugin.CurrentActivity;
 using Obrefen.Support.ConnectApp.ViewModels;
-using Obrefen.Support.ConnectApp.Page;
 using Obrefen.Support.ConnectApp.Droid.TwilioCommunication.Helper;
 using Obrefen.Support.ConnectApp.Droid.AudioSet;
 using Autofac;
 
+[assembly: ExportRenderer(typeof(Obrefen.Support.ConnectApp.Views.AudioCallPage), typeof(AudioCallPageRenderer))]
 namespace Obrefen.Support.ConnectApp.Droid.Renderer
 {
     public class AudioCallPageRenderer : PageRenderer, TextureView.ISurfaceTextureListener,

@@ -11,8 +11,9 @@ using Xamarin.Forms.Platform.Android;
 using Obrefen.Support.ConnectApp;
 using Obrefen.Support.ConnectApp.Droid.Listener;
 using Obrefen.Support.ConnectApp.Droid.Renderer;
+using Obrefen.Support.ConnectApp.Renderer;
 
-[assembly: ExportRenderer(typeof(Editor), typeof(CustomEditorFeedBackRenderer))]
+[assembly: ExportRenderer(typeof(CustomEditor), typeof(CustomEditorFeedBackRenderer))]
 namespace Obrefen.Support.ConnectApp.Droid.Renderer
 {
     [Obsolete]

@@ -4,6 +4,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Obrefen.Support.ConnectApp.Renderer;
 
+[assembly: ExportRenderer(typeof(CustomViewCell), typeof(Obrefen.Support.ConnectApp.Droid.Renderer.CustomViewCellRenderer))]
 namespace Obrefen.Support.ConnectApp.Droid.Renderer
 {
     /// <summary>

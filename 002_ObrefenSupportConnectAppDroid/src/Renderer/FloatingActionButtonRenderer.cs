@@ -9,12 +9,9 @@ using ColorExtensions = Xamarin.Forms.Platform.Android.ColorExtensions;
 using ContextExtensions = Android.Content.Context;
 using ViewExtensions = Xamarin.Forms.Platform.Android.ViewExtensions;
 
+[assembly: ExportRenderer(typeof(FloatingActionButton), typeof(Obrefen.Support.ConnectApp.Droid.Renderer.FloatingActionButtonRenderer))]
 namespace Obrefen.Support.ConnectApp.Droid.Renderer
 {
-    /// <summary>
-    /// Not registered with ExportRenderer in this file, so it is used only if it is registered
-    /// elsewhere.
-    /// </summary>
     [Obsolete]
     public class FloatingActionButtonRenderer : Xamarin.Forms.Platform.Android.AppCompat.ViewRenderer<FloatingActionButton, Android.Support.Design.Widget.FloatingActionButton>
     {

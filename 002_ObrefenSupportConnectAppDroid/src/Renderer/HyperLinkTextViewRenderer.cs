@@ -16,15 +16,16 @@ using Obrefen.Support.ConnectApp;
 using Obrefen.Support.ConnectApp.Message.Response;
 using Obrefen.Support.ConnectApp.Models;
 using Obrefen.Support.ConnectApp.Resources;
+using Obrefen.Support.ConnectApp.Views.Cells;
 using AView = Android.Views.View;
 using View = Xamarin.Forms.View;
 using Color = Xamarin.Forms.Color;
 
-[assembly: ExportRenderer(typeof(ViewCell), typeof(Obrefen.Support.ConnectApp.Droid.Renderer.HyperLinkTextViewRenderer))]
+[assembly: ExportRenderer(typeof(HyperLinkArticalsViewCell), typeof(Obrefen.Support.ConnectApp.Droid.Renderer.HyperLinkTextViewRenderer))]
 namespace Obrefen.Support.ConnectApp.Droid.Renderer
 {
     /// <summary>
-    /// Registered for every ViewCell, so cells whose binding context is not a ChatMessage fall
+    /// Renders HyperLinkArticalsViewCell; a cell whose binding context is not a ChatMessage falls
     /// through to the default renderer.
     /// </summary>
     public class HyperLinkTextViewRenderer: ViewCellRenderer

@@ -21,8 +21,8 @@ using Xamarin.Forms.Platform.Android;
 using View = Android.Views.View;
 using Button = Android.Widget.Button;
 using ResponseButton = Obrefen.Support.ConnectApp.Message.Response.Button;
-using Obrefen.Support.ConnectApp.Droid.CustomCells;
 
+[assembly: ExportRenderer(typeof(IncomingViewCell), typeof(Obrefen.Support.ConnectApp.Droid.Renderer.InMessageRenderer))]
 namespace Obrefen.Support.ConnectApp.Droid.Renderer
 {
     /// <summary>

@@ -18,8 +18,8 @@ using Obrefen.Support.ConnectApp.Views.Cells;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using View = Android.Views.View;
-using Obrefen.Support.ConnectApp.Droid.CustomCells;
 
+[assembly: ExportRenderer(typeof(OutgoingViewCell), typeof(Obrefen.Support.ConnectApp.Droid.Renderer.OutMessageRenderer))]
 namespace Obrefen.Support.ConnectApp.Droid.Renderer
 {
     /// <summary>

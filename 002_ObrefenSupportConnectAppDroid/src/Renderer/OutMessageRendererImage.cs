@@ -8,13 +8,14 @@ using Xamarin.Forms.Platform.Android;
 using Obrefen.Support.ConnectApp.Droid.Renderer;
 using Obrefen.Support.ConnectApp.Models;
 using Obrefen.Support.ConnectApp.ViewModels;
+using Obrefen.Support.ConnectApp.Views.Cells;
 
-[assembly: ExportRenderer(typeof(ViewCell), typeof(OutMessageRendererImage))]
+[assembly: ExportRenderer(typeof(OutgoingTextImageCell), typeof(OutMessageRendererImage))]
 namespace Obrefen.Support.ConnectApp.Droid.Renderer
 {
     /// <summary>
-    /// Registered for every ViewCell, so any cell whose binding context is a ChatMessage gets this
-    /// layout; all other cells fall back to the default renderer.
+    /// Renders OutgoingTextImageCell: a cell whose binding context is a ChatMessage gets this
+    /// layout; any other falls back to the default renderer.
     /// </summary>
     public class OutMessageRendererImage : ViewCellRenderer
     {

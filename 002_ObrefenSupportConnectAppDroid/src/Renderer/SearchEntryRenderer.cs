@@ -4,8 +4,10 @@ using Android.Graphics.Drawables;
 using Android.Text;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
+using Obrefen.Support.ConnectApp.Renderer;
 using A = Android;
 
+[assembly: ExportRenderer(typeof(SearchEntry), typeof(Obrefen.Support.ConnectApp.Droid.Renderer.SearchEntryRenderer))]
 namespace Obrefen.Support.ConnectApp.Droid.Renderer
 {
     /// <summary>
@@ -13,6 +15,10 @@ namespace Obrefen.Support.ConnectApp.Droid.Renderer
     /// </summary>
     public class SearchEntryRenderer : EntryRenderer
     {
+        public SearchEntryRenderer(Context context) : base(context)
+        {
+        }
+
         protected override void OnElementChanged(ElementChangedEventArgs<Entry> e)
         {
             base.OnElementChanged(e);

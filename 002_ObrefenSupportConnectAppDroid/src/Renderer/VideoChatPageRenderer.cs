@@ -22,6 +22,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using VideoView = TwilioVideo.VideoView;
 
+[assembly: ExportRenderer(typeof(VideoChatPage), typeof(Obrefen.Support.ConnectApp.Droid.Renderer.VideoChatPageRenderer))]
 namespace Obrefen.Support.ConnectApp.Droid.Renderer
 {
     /// <summary>

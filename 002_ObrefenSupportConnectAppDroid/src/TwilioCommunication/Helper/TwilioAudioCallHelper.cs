@@ -5,7 +5,6 @@ using Autofac;
 using Java.Lang;
 using Plugin.CurrentActivity;
 using TwilioVoice;
-using Obrefen.Support.ConnectApp.Audio;
 using Obrefen.Support.ConnectApp.Droid.AudioSet;
 using Obrefen.Support.ConnectApp.Droid.TwilioCommunication.VideoChat;
 using Obrefen.Support.ConnectApp.Interface;
@@ -121,6 +120,7 @@ namespace Obrefen.Support.ConnectApp.Droid.TwilioCommunication.Helper
         {
             audioSetFocus.SetAudioFocus(false);
             Console.Write("Connect failure");
+            activeCall = null;
             string message = string.Format("Call Error: {0}, {1}", error.ErrorCode, error.Message);
             Console.Write(message);
         }

@@ -13,6 +13,7 @@ using Android;
 using Android.OS;
 using Xamarin.Forms;
 
+[assembly: Dependency(typeof(Obrefen.Support.ConnectApp.Droid.TwilioCommunication.VideoChat.TwilioVideoChatMgr))]
 namespace Obrefen.Support.ConnectApp.Droid.TwilioCommunication.VideoChat
 {
     /// <summary>
@@ -106,6 +107,7 @@ namespace Obrefen.Support.ConnectApp.Droid.TwilioCommunication.VideoChat
                       ContextCompat.CheckSelfPermission(activity, Manifest.Permission.Camera) == Permission.Granted
                       &&
                       ContextCompat.CheckSelfPermission(activity, Manifest.Permission.RecordAudio) == Permission.Granted;
+                IsPermissionGranted = permissionGranted;
 
                 if (permissionGranted)
                 {
@@ -158,15 +160,17 @@ namespace Obrefen.Support.ConnectApp.Droid.TwilioCommunication.VideoChat
 
         private void StartConference()
         {
+            bool permissionGranted =
+                  ContextCompat.CheckSelfPermission(activity, Manifest.Permission.Camera) == Permission.Granted
+                  &&
+                  ContextCompat.CheckSelfPermission(activity, Manifest.Permission.RecordAudio) == Permission.Granted;
+            // The call screen reads the stored result; it is not read from the device again.
+            IsPermissionGranted = permissionGranted;
+
             // Agent-initiated calls skip the check here, so the action runs even without camera or
             // microphone rights.
             if (!IsAgentInitiatedCall)
             {
-                bool permissionGranted =
-                      ContextCompat.CheckSelfPermission(activity, Manifest.Permission.Camera) == Permission.Granted
-                      &&
-                      ContextCompat.CheckSelfPermission(activity, Manifest.Permission.RecordAudio) == Permission.Granted;
-
                 if (permissionGranted)
                 {
                     Execute?.Invoke();
