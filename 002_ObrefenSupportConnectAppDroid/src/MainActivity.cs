@@ -116,8 +116,9 @@ namespace Obrefen.Support.ConnectApp.Droid
 
         public override void OnRequestPermissionsResult(int requestCode, string[] permissions, [GeneratedEnum] Permission[] grantResults)
         {
-            // The plugin sees every permission result first, including ones it did not request.
+            // The plugins see every permission result first, including ones they did not request.
             PermissionsImplementation.Current.OnRequestPermissionsResult(requestCode, permissions, grantResults);
+            Xamarin.Essentials.Platform.OnRequestPermissionsResult(requestCode, permissions, grantResults);
             base.OnRequestPermissionsResult(requestCode, permissions, grantResults);
             // An empty grantResults counts as all granted, so a cancelled request still runs the
             // stored action.
