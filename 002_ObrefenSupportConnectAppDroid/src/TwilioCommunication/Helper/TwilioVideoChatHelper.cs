@@ -246,8 +246,7 @@ namespace Obrefen.Support.ConnectApp.Droid.TwilioCommunication.Helper
         }
 
         /// <summary>
-        /// Leaves the room and releases the camera, the microphone and the audio focus. The room's
-        /// disconnect callback then tells the screen.
+        /// Leaves the room and releases the camera, the microphone and the audio focus.
         /// </summary>
         public void FinishCall()
         {
@@ -292,7 +291,12 @@ namespace Obrefen.Support.ConnectApp.Droid.TwilioCommunication.Helper
 
         public void OnConnected(Room connectedRoom)
         {
-            room = connectedRoom;
+            if (connectedRoom != room)
+            {
+                // The call was ended while the room was being joined.
+                connectedRoom.Disconnect();
+                return;
+            }
             audioSetFocus.SetAudioFocus(true);
             PublishTracks();
             _listener?.OnRoomConnected(connectedRoom.Sid);
@@ -309,10 +313,15 @@ namespace Obrefen.Support.ConnectApp.Droid.TwilioCommunication.Helper
 
         /// <summary>
         /// Also called with nulls when the chat session closes the call: either way the call ends
-        /// and the screen is told.
+        /// and the screen is told. The late callback of a room this helper has already left is
+        /// ignored.
         /// </summary>
         public void OnDisconnected(Room disconnectedRoom, TwilioException e)
         {
+            if (disconnectedRoom != null && disconnectedRoom != room)
+            {
+                return;
+            }
             FinishCall();
             _listener?.OnRoomDisconnected(e == null ? StopReason.RoomDisconnected : StopReason.Error);
         }
@@ -332,12 +341,14 @@ namespace Obrefen.Support.ConnectApp.Droid.TwilioCommunication.Helper
         }
 
         /// <summary>
-        /// The room stays joined when the agent leaves; the screen decides what follows.
+        /// When the agent leaves, the call is over: the room is left and the media released, while
+        /// the screen stays open until the user leaves it.
         /// </summary>
         public void OnParticipantDisconnected(Room connectedRoom, RemoteParticipant remoteParticipant)
         {
             participant = null;
             _listener?.OnParticipantDisconnected(remoteParticipant.Identity);
+            FinishCall();
         }
 
         public void OnReconnecting(Room connectedRoom, TwilioException e)
