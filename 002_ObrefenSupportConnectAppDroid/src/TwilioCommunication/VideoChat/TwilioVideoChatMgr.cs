@@ -103,11 +103,7 @@ namespace Obrefen.Support.ConnectApp.Droid.TwilioCommunication.VideoChat
             {
                 IsAgentInitiatedCall = false;
                 App.Container.Resolve<ChatPageViewModel>().IsAgentInitiatedPopup = false;
-                bool permissionGranted =
-                      ContextCompat.CheckSelfPermission(activity, Manifest.Permission.Camera) == Permission.Granted
-                      &&
-                      ContextCompat.CheckSelfPermission(activity, Manifest.Permission.RecordAudio) == Permission.Granted;
-                IsPermissionGranted = permissionGranted;
+                bool permissionGranted = CheckCallPermissions();
 
                 if (permissionGranted)
                 {
@@ -126,6 +122,19 @@ namespace Obrefen.Support.ConnectApp.Droid.TwilioCommunication.VideoChat
                 IsAgentInitiatedCall = true;
                 StartConference();
             }
+        }
+
+        /// <summary>
+        /// Reads the camera and microphone rights from the device and stores the result in
+        /// IsPermissionGranted, which the call screen reads instead of asking the device again.
+        /// </summary>
+        private bool CheckCallPermissions()
+        {
+            IsPermissionGranted =
+                  ContextCompat.CheckSelfPermission(activity, Manifest.Permission.Camera) == Permission.Granted
+                  &&
+                  ContextCompat.CheckSelfPermission(activity, Manifest.Permission.RecordAudio) == Permission.Granted;
+            return IsPermissionGranted;
         }
 
         private void SendVideoConfRequest()
@@ -160,12 +169,7 @@ namespace Obrefen.Support.ConnectApp.Droid.TwilioCommunication.VideoChat
 
         private void StartConference()
         {
-            bool permissionGranted =
-                  ContextCompat.CheckSelfPermission(activity, Manifest.Permission.Camera) == Permission.Granted
-                  &&
-                  ContextCompat.CheckSelfPermission(activity, Manifest.Permission.RecordAudio) == Permission.Granted;
-            // The call screen reads the stored result; it is not read from the device again.
-            IsPermissionGranted = permissionGranted;
+            bool permissionGranted = CheckCallPermissions();
 
             // Agent-initiated calls skip the check here, so the action runs even without camera or
             // microphone rights.
