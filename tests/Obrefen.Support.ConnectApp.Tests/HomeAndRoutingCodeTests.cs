@@ -131,10 +131,12 @@ namespace Obrefen.Support.ConnectApp.Tests
             }
         }
 
-        [Fact]
-        public void AValidRoutingCodeIsStoredAndLockedAndEditUnlocksIt()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void AValidRoutingCodeIsStoredAndLockedAndEditUnlocksIt(bool tablet)
         {
-            var phone = new TestPhone();
+            var phone = new TestPhone(tablet);
 
             phone.Run("check RoutingCodeCheckBox", "type RoutingCode toner", "tap Apply");
 
@@ -148,6 +150,9 @@ namespace Obrefen.Support.ConnectApp.Tests
 
             phone.Run("type RoutingCode toner", "tap Apply", "tap Next");
             Assert.IsType<LogInPage>(phone.Read(Phone.CurrentPage));
+
+            phone.Run("tap Continue as a Guest", "tap stackMenuIcon", "tap Preferences");
+            Assert.Contains("Entry RoutingCode: toner [] (disabled)" + System.Environment.NewLine + "Button: Edit", phone.Show());
         }
 
         [Fact]
