@@ -35,6 +35,8 @@ namespace Obrefen.Support.ConnectApp.Host
         readonly Phone phone;
         readonly Dictionary<string, Func<string, string>> commands;
         readonly HashSet<Cell> appeared = new HashSet<Cell>();
+        readonly HashSet<Cell> shown = new HashSet<Cell>();
+        Page onScreen;
         int dialogsShown;
         int browserShown;
 
@@ -98,21 +100,34 @@ namespace Obrefen.Support.ConnectApp.Host
 
         /// <summary>
         /// Lets the app's work settle and draws the screen, as a renderer does; cells drawn for the
-        /// first time get their Appearing, and the work they start settles too.
+        /// first time get their Appearing, and the work they start settles too. Only the cells on
+        /// screen are kept, so a page that is gone no longer holds its list.
         /// </summary>
         void Render()
         {
             phone.Loop.Settle();
             var drawn = appeared.Count;
+            var added = false;
+            Page page = null;
             phone.Loop.Invoke(() =>
             {
-                PageItems(Phone.CurrentPage());
+                shown.Clear();
+                page = Phone.CurrentPage();
+                PageItems(page);
                 foreach (var popup in PopupNavigation.Instance.PopupStack)
                 {
                     Items(popup);
                 }
+                added = appeared.Count != drawn;
+                appeared.IntersectWith(shown);
             });
-            if (appeared.Count != drawn)
+            if (page != onScreen)
+            {
+                // A page that is gone is released, as a phone releases a popped page's views.
+                onScreen = page;
+                GC.Collect();
+            }
+            if (added)
             {
                 phone.Loop.Settle();
             }
@@ -301,6 +316,7 @@ namespace Obrefen.Support.ConnectApp.Host
                     foreach (var row in list.Rotation == 180 ? rows.Reverse() : rows)
                     {
                         var cell = cells[row];
+                        shown.Add(cell);
                         if (appeared.Add(cell))
                         {
                             list.SendCellAppearing(cell);

@@ -272,11 +272,16 @@ namespace Obrefen.Support.ConnectApp.Tests
             Assert.Contains("Image galleryImage: /tmp/printer.png", phone.Show());
             phone.Run("tap Tick_image.png");
 
-            Assert.IsType<OutgoingTextImageCell>(phone.Read(() => ((ChatPage)Phone.CurrentPage()).ChatListProperty.TemplatedItems[0]));
+            Assert.Contains("Link: Click here to view image", phone.Show());
             Assert.Equal("Click here to view image", (string)JObject.Parse(phone.LastOnChannel())["message"]);
 
             phone.Run("tap Click here to view image");
             Assert.Contains("Image sentImage: /tmp/printer.png", phone.Show());
+
+            // A photo in a later chat of the session gets its link too.
+            phone.Run("back", "tap PowerIcon", "tap Start over", "tap Clear a paper jam", "agent {\"message\":\"Another?\",\"initiatedBy\":\"agent\",\"from\":\"Agent\",\"author\":\"Jane\"}");
+            phone.Run("photo /tmp/printer.png", "tap AttachmentIcon", "tap Tick_image.png");
+            Assert.Contains("Link: Click here to view image", phone.Show());
         }
     }
 }
