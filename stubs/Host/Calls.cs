@@ -138,6 +138,7 @@ namespace Obrefen.Support.ConnectApp.Host
     public class HostAudioCall : ITwilioAudioCall
     {
         Action execute;
+        bool connected;
 
         public string SessionToken { get; set; }
         public bool IsSessionInitialized => false;
@@ -174,18 +175,27 @@ namespace Obrefen.Support.ConnectApp.Host
 
         public void OnRoomDetailsSentSuccess() => Connect();
 
-        public void Disconnect() => CloseSession();
+        /// <summary>
+        /// A call that is up ends, as the phone's call does when it is disconnected.
+        /// </summary>
+        public void Disconnect()
+        {
+            if (connected)
+            {
+                CallEnded();
+            }
+            ConferenceId = string.Empty;
+        }
 
         public void CloseSession()
         {
             IsAudioCallInprogress = false;
-            IsSessionCLosedAudio = true;
-            MuteAudio = true;
-            ConferenceId = string.Empty;
+            Disconnect();
         }
 
         void Connect()
         {
+            connected = true;
             IsAudioCallInprogress = true;
             IsSessionCLosedAudio = false;
             execute?.Invoke();
@@ -198,11 +208,14 @@ namespace Obrefen.Support.ConnectApp.Host
         public void CallEnded()
         {
             var viewmodel = App.Container.Resolve<ChatPageViewModel>();
-            var screenOpen = !IsSessionCLosedAudio;
-            CloseSession();
+            connected = false;
+            IsAudioCallInprogress = false;
+            MuteAudio = true;
+            ConferenceId = string.Empty;
             viewmodel.IsRecordAudio = true;
-            if (screenOpen && !viewmodel.IsInChatPage)
+            if (!IsSessionCLosedAudio)
             {
+                IsSessionCLosedAudio = true;
                 viewmodel.NavigateToChatFromAudioPage();
             }
             viewmodel.HideAudioVideoIsInProgress();

@@ -113,6 +113,11 @@ namespace Obrefen.Support.ConnectApp.Host
             {
                 shown.Clear();
                 page = Phone.CurrentPage();
+                if (page != onScreen && page is Views.AudioCallPage && DependencyService.Resolve<Interface.ITwilioAudioCall>() is HostAudioCall audio)
+                {
+                    // As each AudioCallPageRenderer does when it is created.
+                    audio.IsSessionCLosedAudio = false;
+                }
                 PageItems(page);
                 foreach (var popup in PopupNavigation.Instance.PopupStack)
                 {
