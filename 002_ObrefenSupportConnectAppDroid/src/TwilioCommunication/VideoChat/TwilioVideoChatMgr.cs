@@ -150,18 +150,19 @@ namespace Obrefen.Support.ConnectApp.Droid.TwilioCommunication.VideoChat
         public void OnRoomDetailsSentSuccess()
         {
             var viewmodel = App.Container.Resolve<ChatPageViewModel>();
-            // With audio over video, the mute pair is flipped depending on the current call type.
+            // With audio over video, the call starts with the microphone on, and the camera on only
+            // for a video call.
             if (viewmodel.AudioOverVideoEnabled)
             {
                 if (viewmodel.CurrentCallType == ChatPageViewModel.ConferenceChannel.VideoCall)
                 {
                     MuteAudio = false;
-                    MuteVideo = true;
+                    MuteVideo = false;
                 }
                 else if (viewmodel.CurrentCallType == ChatPageViewModel.ConferenceChannel.AudioCall)
                 {
-                    MuteVideo = false;
-                    MuteAudio = true;
+                    MuteVideo = true;
+                    MuteAudio = false;
                 }
             }
             StartConference();
