@@ -108,12 +108,13 @@ namespace Obrefen.Support.ConnectApp.Host
             phone.Loop.Settle();
             var drawn = appeared.Count;
             var added = false;
-            Page page = null;
             phone.Loop.Invoke(() =>
             {
                 shown.Clear();
-                page = Phone.CurrentPage();
-                if (page != onScreen && page is Views.AudioCallPage && DependencyService.Resolve<Interface.ITwilioAudioCall>() is HostAudioCall audio)
+                var page = Phone.CurrentPage();
+                var newPage = page != onScreen;
+                onScreen = page;
+                if (newPage && page is Views.AudioCallPage && DependencyService.Resolve<Interface.ITwilioAudioCall>() is HostAudioCall audio)
                 {
                     // As each AudioCallPageRenderer does when it is created.
                     audio.IsSessionCLosedAudio = false;
@@ -125,13 +126,12 @@ namespace Obrefen.Support.ConnectApp.Host
                 }
                 added = appeared.Count != drawn;
                 appeared.IntersectWith(shown);
+                if (newPage)
+                {
+                    // A page that is gone is released, as a phone releases a popped page's views.
+                    GC.Collect();
+                }
             });
-            if (page != onScreen)
-            {
-                // A page that is gone is released, as a phone releases a popped page's views.
-                onScreen = page;
-                GC.Collect();
-            }
             if (added)
             {
                 phone.Loop.Settle();

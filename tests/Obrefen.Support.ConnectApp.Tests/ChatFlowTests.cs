@@ -6,7 +6,6 @@ using Obrefen.Support.ConnectApp.Host;
 using Obrefen.Support.ConnectApp.Server;
 using Obrefen.Support.ConnectApp.UserControls;
 using Obrefen.Support.ConnectApp.Views;
-using Obrefen.Support.ConnectApp.Views.Cells;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 using Xunit;
