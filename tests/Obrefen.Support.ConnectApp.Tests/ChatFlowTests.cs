@@ -277,8 +277,12 @@ namespace Obrefen.Support.ConnectApp.Tests
             phone.Run("tap Click here to view image");
             Assert.Contains("Image sentImage: /tmp/printer.png", phone.Show());
 
+            // The chat opened again draws the photo's bubble again.
+            phone.Run("back", "back", "tap Clear a paper jam");
+            Assert.Contains("Link: Click here to view image", phone.Show());
+
             // A photo in a later chat of the session gets its link too.
-            phone.Run("back", "tap PowerIcon", "tap Start over", "tap Clear a paper jam", "agent {\"message\":\"Another?\",\"initiatedBy\":\"agent\",\"from\":\"Agent\",\"author\":\"Jane\"}");
+            phone.Run("tap PowerIcon", "tap Start over", "tap Clear a paper jam", "agent {\"message\":\"Another?\",\"initiatedBy\":\"agent\",\"from\":\"Agent\",\"author\":\"Jane\"}");
             phone.Run("photo /tmp/printer.png", "tap AttachmentIcon", "tap Tick_image.png");
             Assert.Contains("Link: Click here to view image", phone.Show());
         }

@@ -74,6 +74,7 @@ namespace Obrefen.Support.ConnectApp.Tests
             Assert.Equal(2, last.Length);
             Assert.All(last, m => Assert.Equal("Hello.\nWhich product?", m.Text));
             Assert.Equal(MessageSequence.Message2, ((TextMessageResponse)last[1].AgentResponse).MessageSequencePosition);
+            Assert.NotEqual(MessageSequence.Message2, ((TextMessageResponse)last[0].AgentResponse).MessageSequencePosition);
             Assert.True(phone.Chat.ShouldDisplayProductSearch);
             Assert.Equal("Obrefen", phone.Chat.ProductSearched);
             Assert.Contains("Entry SearchContent: Obrefen", phone.Show());

@@ -79,6 +79,7 @@ namespace Obrefen.Support.ConnectApp.Tests
 
             phone.Run("offline");
             Assert.IsType<InternetConnectivityPage>(phone.Read(Phone.CurrentPage));
+            phone.Read(() => Xamarin.Essentials.Connectivity.NetworkAccess = Xamarin.Essentials.NetworkAccess.Local);
 
             phone.Run("online");
             Assert.IsType<MainPage>(phone.Read(Phone.CurrentPage));

@@ -59,6 +59,10 @@ namespace Obrefen.Support.ConnectApp.Tests
 
                 Assert.IsType<LogInPage>(phone.Read(Phone.CurrentPage));
                 Assert.Equal("", Stored("GivenName"));
+
+                // No sign-in is under way any more, so the next login screen is not busy.
+                phone.Run("restart");
+                Assert.DoesNotContain("ActivityIndicator", phone.Show());
             }
             finally
             {

@@ -129,9 +129,8 @@ namespace Obrefen.Support.ConnectApp.Helpers
             {
                 return timeViewCellDataTemplate;
             }
-            else if (Constants.IsImageView)
+            else if (!string.IsNullOrEmpty(chatMessage.SharedURLPath))
             {
-                Constants.IsImageView = false;
                 return outgoingTextImageCell;
             }
             else if (chatMessage.DisplayWaitTime)

@@ -178,10 +178,10 @@ namespace Obrefen.Support.ConnectApp.Message
 
                         if (messageResponseType.MessageType == ResponseType.text_msg)
                         {
-                            var textBoxMessageResponse = (TextMessageResponse)messageResponseType;
+                            var textBoxMessageResponse = (TextMessageResponse)responseFactory.GetAgentResponse(messageResponse);
                             // A text message that asks for a text box gets a second bubble from
-                            // the same response object, marked Message2. Because the object is
-                            // shared, the first bubble's AgentResponse also sees Message2.
+                            // its own copy of the response, marked Message2, so the first bubble
+                            // keeps its place.
                             if (textBoxMessageResponse.ShowTextBox)
                             {
 
@@ -267,7 +267,7 @@ namespace Obrefen.Support.ConnectApp.Message
 
                         }
                     }
-                    else if (temMessage.Contains("initiatedBy") && !temMessage.Contains("roomName"))
+                    else if (temMessage.Contains("initiatedBy") && !temMessage.Contains("roomName") && HelperApi.IsValidJson(temMessage))
                     {
                         messageResponse = JsonConvert.DeserializeObject<MessageResponse>(temMessage);
                         if (messageResponse.From == "Agent")

@@ -160,6 +160,9 @@ namespace Obrefen.Support.ConnectApp.Services
                     { "ResponseTime", span.ToString() }
                 };
                 Crashes.TrackError(ex, pairs);
+                // The language was stored before the request; clearing it makes the next call
+                // fetch again instead of serving the earlier response as the new language's.
+                LangCode = null;
                 // Unlike the analytics calls, errors here are reported and then passed on to the
                 // caller.
                 throw ex;

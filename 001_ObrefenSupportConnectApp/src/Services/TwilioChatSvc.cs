@@ -92,10 +92,9 @@ namespace Obrefen.Support.ConnectApp.Services
             LocaleInfo localeInfo = _dependencyService.Get<ILocaleManager>().GetCurrentLocale();
             if (!string.IsNullOrEmpty(localeInfo.CountryCode))
             {
-                // The keys are country names such as "United States", but the lookup uses the
-                // upper-cased locale code. So the result is null unless the codes happen to match,
-                // and the default of "USA" below usually applies.
-                CountryCode.TryGetValue(localeInfo.CountryCode.ToUpper(), out country);
+                // The keys are country names such as "United States", so the locale's code is
+                // looked up by its English name; a country not listed gets the "USA" default below.
+                CountryCode.TryGetValue(new System.Globalization.RegionInfo(localeInfo.CountryCode).EnglishName, out country);
             }
 
             // A non-empty debug preference overrides the locale-derived country.
@@ -265,14 +264,14 @@ namespace Obrefen.Support.ConnectApp.Services
                             {
                                 JsonSerializer serializer = new JsonSerializer();
 
-                                // Deserialize Object from response.
-                                SessionResponse = serializer.Deserialize<SessionResponse>(reader);
+                                // Deserialize Object from response. An error status leaves no
+                                // session, so its body is never cached as one.
+                                SessionResponse = response.IsSuccessStatusCode ? serializer.Deserialize<SessionResponse>(reader) : null;
                                 if (SessionResponse != null)
                                 {
                                     RefreshedTime = DateTime.Now;
                                     // Starts a 59-minute validity window. This is only set when
-                                    // the body deserialized into a non-null response, and the HTTP
-                                    // status code is not checked.
+                                    // a successful reply deserialized into a non-null response.
                                     NextRefreshTime = DateTime.Now + new TimeSpan(0, 59, 0);
                                 }
                             }
@@ -305,7 +304,7 @@ namespace Obrefen.Support.ConnectApp.Services
         public async Task<string> UpdatePostChannelIdCreation(string baseurl)
         {
             DateTime start = DateTime.Now;
-            Stream responseStream = null;
+            string responseBody = null;
             string jsonData = String.Empty;
             try
             {
@@ -355,11 +354,11 @@ namespace Obrefen.Support.ConnectApp.Services
                     var currentToken = await Xamarin.Forms.DependencyService.Resolve<Obrefen.Support.ConnectApp.Interface.ISecureTokenService>().GetAccessToken();
                     httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", currentToken);
                     var content = new StringContent(jsonData, Encoding.UTF8, "application/json");
-                    // The response is read after the client is disposed, and only the stream
-                    // object's ToString result is returned. The body content itself is never
-                    // returned.
-                    var response = await httpClient.PostAsync(baseurl, content);
-                    responseStream = await response.Content.ReadAsStreamAsync();
+                    // The body is read while the client and the response are still open.
+                    using (var response = await httpClient.PostAsync(baseurl, content))
+                    {
+                        responseBody = await response.Content.ReadAsStringAsync();
+                    }
                 }
 
             }
@@ -371,7 +370,7 @@ namespace Obrefen.Support.ConnectApp.Services
                         { "ResponseTime", timeElapsed.ToString() } });
             }
 
-            return responseStream?.ToString();
+            return responseBody;
         }
 
         /// <summary>
@@ -406,7 +405,7 @@ namespace Obrefen.Support.ConnectApp.Services
             LocaleInfo localeInfo = _dependencyService.Get<ILocaleManager>().GetCurrentLocale();
             if (!string.IsNullOrEmpty(localeInfo.CountryCode))
             {
-                CountryCode.TryGetValue(localeInfo.CountryCode.ToUpper(), out country);
+                CountryCode.TryGetValue(new System.Globalization.RegionInfo(localeInfo.CountryCode).EnglishName, out country);
             }
 
 

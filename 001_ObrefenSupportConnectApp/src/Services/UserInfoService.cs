@@ -153,6 +153,8 @@ namespace Obrefen.Support.ConnectApp.Services
                     // empty body deserializes to null and takes the else branch.
                     if (serializedResult?.Success == "true")
                     {
+                        // A reply without a queue id must not return an earlier call's result.
+                        UserInfoResult = null;
                         if (serializedResult.UserInfoQueueId.TaskQueueSID != null)
                         {
                             // The queue id is stored globally before the wait-time call, so it
@@ -223,8 +225,8 @@ namespace Obrefen.Support.ConnectApp.Services
                 { "ResponseTime", (DateTime.Now - start).ToString() }
             });
 
-            // UserInfoResult is instance state. When no TaskQueueSID came back, this returns
-            // whatever an earlier call left there (null on first use).
+            // UserInfoResult is instance state, cleared above, so it is null when no TaskQueueSID
+            // came back.
             return UserInfoResult;
         }
 

@@ -141,7 +141,7 @@ namespace Obrefen.Support.ConnectApp.UserControls
                 }
                 else
                 {
-                    ProductDataList.ToList().Clear();
+                    ProductDataList = new List<string>();
                     SearchList.IsVisible = false;
                 }
             }
@@ -221,8 +221,14 @@ namespace Obrefen.Support.ConnectApp.UserControls
             {
                 // Assigns ItemsSource, ProductDataList and alreadySearchString together, so a
                 // later tap filters the same list that is shown and the same text is not searched
-                // twice.
-                results = await GetProductInfo(SearchContent.Text);
+                // twice. A reply for text that has since changed is dropped.
+                var searchText = SearchContent.Text;
+                var found = await GetProductInfo(searchText);
+                if (searchText != SearchContent.Text)
+                {
+                    return;
+                }
+                results = found;
                 SearchList.ItemsSource = results;
                 ProductDataList = results;
                 alreadySearchString = SearchContent.Text;

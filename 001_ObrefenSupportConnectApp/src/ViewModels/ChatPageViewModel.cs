@@ -553,7 +553,7 @@ namespace Obrefen.Support.ConnectApp.ViewModels
         {
             if (counter == 0)
             {
-                timer.Stop();
+                audioVideoProgressTimer.Stop();
                 SnakcBarText = string.Empty;
                 SnakcBarText = counter.ToString();
                 IsSnackBarVisible = false;
@@ -1137,7 +1137,8 @@ namespace Obrefen.Support.ConnectApp.ViewModels
                             chatMessage.ReceivedTime = null;
                         }
                     }
-                    Messages.Insert(0, new ChatMessage { Text = msg, User = App.User, ChatPageViewModel = this, ReceivedTime = DateTime.Now, SharedURLPath = SharedAssetUrl, Execute = async (url) => await OnNavigateToInAppBrowser(url) });
+                    Messages.Insert(0, new ChatMessage { Text = msg, User = App.User, ChatPageViewModel = this, ReceivedTime = DateTime.Now, SharedURLPath = Constants.IsImageView ? SharedAssetUrl : null, Execute = async (url) => await OnNavigateToInAppBrowser(url) });
+                    Constants.IsImageView = false;
                     TwilioTextChatService.SendMessage(msg);
                     // Sending a message stops the inactivity countdown. The next incoming message
                     // restarts it.
@@ -1391,7 +1392,10 @@ namespace Obrefen.Support.ConnectApp.ViewModels
             {
                 Navigation.PushAsync(new VideoChatPage());
             }
-            Navigation.PushAsync(new AudioCallPage());
+            else
+            {
+                Navigation.PushAsync(new AudioCallPage());
+            }
         }
 
         private void RaiseMessageReceivedEvent(LiveAgentStatusEventArgs args)
@@ -1525,9 +1529,9 @@ namespace Obrefen.Support.ConnectApp.ViewModels
             // 31st tick, then restarts from 0.
             if (periodicCounter == periodicIntervalValue)
             {
+                Reset(periodicIntervalTimer);
                 await TwilioTextChatService.SendMessage("PeriodicMessageHit");
                 System.Console.WriteLine("======================Periodic Message Sent======================");
-                Reset(periodicIntervalTimer);
             }
             else if (ShouldDisplayEntryBox)//When agent responds. Stop the periodic message
             {

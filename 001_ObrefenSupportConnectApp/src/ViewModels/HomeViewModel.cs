@@ -142,7 +142,12 @@ namespace Obrefen.Support.ConnectApp.ViewModels
             else
             {
                 App.Container.Resolve<ChatPageViewModel>().IsInternetConnected = false;
-                _navigation.PushAsync(new InternetConnectivityPage());
+                // One connectivity page is enough while offline, so a reconnect that pops it
+                // brings the user back.
+                if (!App.Container.Resolve<ChatPageViewModel>().IsInInternetConnectivityPage)
+                {
+                    _navigation.PushAsync(new InternetConnectivityPage());
+                }
             }
         }
         public void SetNavigationDrawerWidth(double screenWidth, bool isLandscape = false)

@@ -33,6 +33,7 @@ namespace Obrefen.Support.ConnectApp.ViewModels
         /// which reads it once and resets it.
         /// </summary>
         private static bool _forgeRockLoginSuccess;
+        private static LoginViewModel subscribed;
         public LoginViewModel(IAnalyticsService analyticsService,IAuthenticationService authenticationService,INavigation navigation)
         {
             this.analyticsService = analyticsService;
@@ -60,8 +61,13 @@ namespace Obrefen.Support.ConnectApp.ViewModels
             }
             analyticsService.PushFirebaseScreen("login_screen");
             
-            // The handler stays subscribed for the life of the process; every instance built adds
-            // another subscription, each pushing its own offline page.
+            // Only the newest login screen reacts to connectivity changes; the handler of the one
+            // before it is removed, so earlier instances are released.
+            if (subscribed != null)
+            {
+                Connectivity.ConnectivityChanged -= subscribed.CheckConnectivity;
+            }
+            subscribed = this;
             Connectivity.ConnectivityChanged += CheckConnectivity;
         }
 

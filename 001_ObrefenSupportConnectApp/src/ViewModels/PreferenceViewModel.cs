@@ -547,9 +547,8 @@ namespace Obrefen.Support.ConnectApp.ViewModels
         {
             try
             {
-                // Read before the ContainsKey check below. A missing key throws first and lands in
-                // the catch, so the else branch is reached only if that lookup succeeds.
-                string language = Application.Current.Properties["AppLanguage"].ToString();
+                // A missing key leaves the language empty, and the else branch below picks English.
+                string language = Application.Current.Properties.ContainsKey("AppLanguage") ? Application.Current.Properties["AppLanguage"].ToString() : string.Empty;
                 var configurationManager = DependencyService.Resolve<IConfigurationManager>();
                 var preferredLanguage = configurationManager.AppConfig.PreferredLanguage;
                 Language = preferredLanguage.Split(',');

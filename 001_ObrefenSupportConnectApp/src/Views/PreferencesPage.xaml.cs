@@ -253,6 +253,11 @@ namespace Obrefen.Support.ConnectApp.Views
                     }
                     else
                     {
+                        // A box checked without a code counts as an empty code.
+                        if (!Application.Current.Properties.ContainsKey("override_text"))
+                        {
+                            Application.Current.Properties["override_text"] = "";
+                        }
                         if (Application.Current.Properties.ContainsKey("override_text"))
                         {
                             // A stored code of two or more characters is treated as applied: the

@@ -197,6 +197,11 @@ namespace Obrefen.Support.ConnectApp.Views
                 }
                 else
                 {
+                    // A box checked without a code counts as an empty code.
+                    if (!Application.Current.Properties.ContainsKey("override_text"))
+                    {
+                        Application.Current.Properties["override_text"] = "";
+                    }
                     if (Application.Current.Properties.ContainsKey("override_text"))
                     {
                         if (Application.Current.Properties["override_text"].ToString().Length > 1)

@@ -8,6 +8,7 @@ namespace Obrefen.Support.ConnectApp.Views
     {
         public WebViewCell()
         {
+            InitializeComponent();
         }
     }
 }

@@ -135,6 +135,7 @@ namespace Obrefen.Support.ConnectApp.Services.Authentication
             catch (Exception e1)
             {
                 System.Console.WriteLine(e1.Message);
+                ShowLogInAgain();
             }
         }
         void OnAuthError(object sender, AuthenticatorErrorEventArgs e)
@@ -145,6 +146,17 @@ namespace Obrefen.Support.ConnectApp.Services.Authentication
                 authenticator.Completed -= OnAuthCompleted;
                 authenticator.Error -= OnAuthError;
             }
+            ShowLogInAgain();
+        }
+
+        /// <summary>
+        /// A sign-in that was cancelled or failed is no longer under way: a new login page opens
+        /// without the busy indicator, so the user can sign in again or go on as a guest.
+        /// </summary>
+        void ShowLogInAgain()
+        {
+            LoginViewModel.ForgeRockLoginSuccess = false;
+            Device.BeginInvokeOnMainThread(() => Application.Current.MainPage = new NavigationPage(new Views.LogInPage()));
         }
 
         public void ClearUserData()

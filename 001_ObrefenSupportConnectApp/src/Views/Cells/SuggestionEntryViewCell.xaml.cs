@@ -159,6 +159,7 @@ namespace Obrefen.Support.ConnectApp.Views.Cells
                         }
                         else
                         {
+                            isItemTapped = false;
                             Console.WriteLine("!!! :Don't show me: !!!");
                         }
                     }
@@ -300,8 +301,15 @@ namespace Obrefen.Support.ConnectApp.Views.Cells
             try
             {
                 // Saving results here is what OnSendClicked later checks the entry against; if the
-                // call throws, results keeps its previous value.
-                results = await GetProductInfo(SearchContent.Text);
+                // call throws, or the text has changed by the time it answers, results keeps its
+                // previous value.
+                var searchText = SearchContent.Text;
+                var found = await GetProductInfo(searchText);
+                if (searchText != SearchContent.Text)
+                {
+                    return;
+                }
+                results = found;
                 SearchList.ItemsSource = results;
                 alreadySearchString = SearchContent.Text;
                 // The send image and the suggestion list share one flag: with zero matches both

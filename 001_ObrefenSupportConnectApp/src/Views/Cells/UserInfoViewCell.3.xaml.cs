@@ -38,7 +38,7 @@ namespace Obrefen.Support.ConnectApp.Views.Cells
             {
                 // Trimming first means a serial of only spaces counts as empty and gets the
                 // "required" error instead of a service lookup.
-                if (!string.IsNullOrEmpty(this.ProductSerialNo.Text.Trim()))
+                if (!string.IsNullOrEmpty(this.ProductSerialNo.Text?.Trim()))
                 {
                     var productSerialNumberinSNow = await App.Container.Resolve<IUserInfo>().IsValidSnowProductSrlNo(this.ProductSerialNo.Text.Trim(), string.Empty);
                     var singleEntitlement = "S";

@@ -19,7 +19,7 @@ namespace Obrefen.Support.ConnectApp.Views.Cells
         UserInfo userInfo;
         ChatPageViewModel chatpageViewModel;
         IAnalyticsService analyticsService;
-        Regex EmailRegex = new Regex(@"^([\w\.\-]+)@([\w\-]+)((\.(\w){2,3})+)$");
+        Regex EmailRegex = new Regex(@"^([\w\.\-]+)@([\w\-]+)((\.(\w){2,})+)$");
         bool ValidUserName;
         bool ValidPhoneNo;
         bool ValidEmailId;
@@ -195,10 +195,10 @@ namespace Obrefen.Support.ConnectApp.Views.Cells
             PhoneNumberError.IsVisible = false;
             ValidPhoneNo = true;
             userInfo.phone_number = PhoneNumber.Text;
-            // The raw length, spaces included, must exceed 7 before the pattern is tried. For
+            // The raw length, spaces included, must be at least 7 before the pattern is tried. For
             // example, "555 1234" has length 8 and passes here, and its normalised form "5551234"
             // has 7 characters, which the pattern accepts.
-            if (PhoneNumber.Text.Length > 7)
+            if (PhoneNumber.Text.Length >= 7)
             {
                 if (IsPhoneNumberValid(PhoneNumber.Text))
                 {

@@ -15,7 +15,7 @@ namespace Obrefen.Support.ConnectApp.Views.Cells
         ChatPageViewModel chatpageViewModel;
         UserInfo userInfoModel;
         bool ValidUserName, ValidPhoneNo, ValidEmailId, ValidSerialNo, ValidModelNumber;
-        Regex EmailRegex = new Regex(@"^([\w\.\-]+)@([\w\-]+)((\.(\w){2,3})+)$");
+        Regex EmailRegex = new Regex(@"^([\w\.\-]+)@([\w\-]+)((\.(\w){2,})+)$");
 
         public UserInfoViewCelliOS()
         {
@@ -30,9 +30,10 @@ namespace Obrefen.Support.ConnectApp.Views.Cells
         }
 
         /// <summary>
-        /// Each validator only shows or hides its error label and sets its flag. The command then
-        /// runs with userInfoModel regardless of those flags. The cell's grandparent must have a
-        /// ChatPageViewModel as its BindingContext, or the cast gives null and Execute throws.
+        /// Each validator shows or hides its error label, sets its flag and, when valid, copies its
+        /// entry into userInfoModel. The command runs only when every flag is set. The cell's
+        /// grandparent must have a ChatPageViewModel as its BindingContext, or the cast gives null
+        /// and Execute throws.
         /// </summary>
         public void OnSendClicked(Object sender, EventArgs e)
         {
@@ -41,6 +42,10 @@ namespace Obrefen.Support.ConnectApp.Views.Cells
             ValidateEmail();
             ValidateSerialNo();
             ValidateModelNo();
+            if (!(ValidUserName && ValidPhoneNo && ValidEmailId && ValidSerialNo && ValidModelNumber))
+            {
+                return;
+            }
             (((this.Parent).Parent).BindingContext as ChatPageViewModel).OnSendUserFormCommand.Execute(userInfoModel);
         }
 
@@ -63,6 +68,7 @@ namespace Obrefen.Support.ConnectApp.Views.Cells
             {
                 UserNameError.IsVisible = false;
                 ValidUserName = true;
+                userInfoModel.username = UserName.Text;
             }
         }
 
@@ -94,15 +100,14 @@ namespace Obrefen.Support.ConnectApp.Views.Cells
                 ValidPhoneNo = true;
             }
             // A text that is not empty gets here with ValidPhoneNo already true. Length 10 or less
-            // is rejected. Exactly 11 characters passes both branches, so it stays valid without
-            // the pattern check. Only lengths over 11 reach IsPhoneNumberValid.
+            // is rejected, and any longer text must match IsPhoneNumberValid.
             if (PhoneNumber.Text.Length <= 10)
             {
                 PhoneNumberError.IsVisible = true;
                 PhoneNumberError.Text = "Invalid Phone Number";
                 ValidPhoneNo = false;
             }
-            else if (PhoneNumber.Text.Length > 11)
+            else
             {
                 if (IsPhoneNumberValid(PhoneNumber.Text) == false)
                 {
@@ -114,6 +119,7 @@ namespace Obrefen.Support.ConnectApp.Views.Cells
                 {
                     PhoneNumberError.IsVisible = false;
                     ValidPhoneNo = true;
+                    userInfoModel.phone_number = PhoneNumber.Text;
                 }
             }
         }
@@ -136,6 +142,7 @@ namespace Obrefen.Support.ConnectApp.Views.Cells
             {
                 EmailError.IsVisible = false;
                 ValidEmailId = true;
+                userInfoModel.email_address = EmailId.Text;
             }
         }
         public bool IsEmailValid(string email)
@@ -153,9 +160,8 @@ namespace Obrefen.Support.ConnectApp.Views.Cells
         }
         public static bool IsPhoneNumberValid(string number)
         {
-            // Matches only a plus sign followed by exactly nine digits, ten characters in all,
-            // such as "+123456789".
-            var match = Regex.Match(number, @"^(\+[0-9]{9})$");
+            // Matches a plus sign followed by ten or more digits, such as "+12345678901".
+            var match = Regex.Match(number, @"^(\+[0-9]{10,})$");
             return match.Success;
         }
 
@@ -180,6 +186,7 @@ namespace Obrefen.Support.ConnectApp.Views.Cells
             {
                 ProductSerialNoError.IsVisible = false;
                 ValidSerialNo = true;
+                userInfoModel.product_serialnumber = ProductSerialNo.Text;
             }
             else
             {
@@ -210,6 +217,7 @@ namespace Obrefen.Support.ConnectApp.Views.Cells
             {
                 ModelNoError.IsVisible = false;
                 ValidModelNumber = true;
+                userInfoModel.product_name = ModelNo.Text;
             }
             else
             {
