@@ -90,9 +90,16 @@ namespace Obrefen.Support.ConnectApp.Droid
 
             CustomTabsConfiguration.CustomTabsClosingMessage = null;
 
-            // Only Exception objects are reported; any other thrown object is ignored.
+            // Only Exception objects are reported; any other thrown object is ignored. The handler
+            // is removed again in OnDestroy.
             AppDomain.CurrentDomain.UnhandledException += CurrentDomain_UnhandledException;
             LoadApplication(new App());
+        }
+
+        protected override void OnDestroy()
+        {
+            AppDomain.CurrentDomain.UnhandledException -= CurrentDomain_UnhandledException;
+            base.OnDestroy();
         }
         private void CurrentDomain_UnhandledException(object sender, UnhandledExceptionEventArgs e)
         {
@@ -120,13 +127,18 @@ namespace Obrefen.Support.ConnectApp.Droid
             PermissionsImplementation.Current.OnRequestPermissionsResult(requestCode, permissions, grantResults);
             Xamarin.Essentials.Platform.OnRequestPermissionsResult(requestCode, permissions, grantResults);
             base.OnRequestPermissionsResult(requestCode, permissions, grantResults);
-            // An empty grantResults counts as all granted, so a cancelled request still runs the
-            // stored action.
+            // Only the call permission request runs a stored action, once; a cancelled request
+            // (empty grantResults) runs none.
+            if (requestCode != CAMERA_MIC_PERMISSION_REQUEST_CODE || grantResults.Length == 0)
+            {
+                return;
+            }
             if (grantResults.All(p => p == Permission.Granted))
             {
                 //granted
                 if (video == true)
                 {
+                    video = false;
                     Execute?.Invoke();
                     // Returning here keeps the audio action from also running on the same result.
                     return;
@@ -137,6 +149,7 @@ namespace Obrefen.Support.ConnectApp.Droid
                 //granted
                 if (audio == true)
                 {
+                    audio = false;
                     ExecuteAudio?.Invoke();
                 }
             }

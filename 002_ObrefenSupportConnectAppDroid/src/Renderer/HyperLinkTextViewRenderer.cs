@@ -34,8 +34,8 @@ namespace Obrefen.Support.ConnectApp.Droid.Renderer
         Dictionary<int, string> articalData;
         TextView tv;
         /// <summary>
-        /// Holds the message of the last cell built; every click span reads its articles from this
-        /// field.
+        /// Holds the message of the last cell built; each click span keeps the message of its own
+        /// cell when it is made.
         /// </summary>
         ChatMessage textMsgVm;
 
@@ -113,9 +113,11 @@ namespace Obrefen.Support.ConnectApp.Droid.Renderer
         class CustomClickableSpan : ClickableSpan
         {
             HyperLinkTextViewRenderer hyperLinkTextViewRenderer;
+            ChatMessage textMsgVm;
             public CustomClickableSpan(HyperLinkTextViewRenderer hyperLinkTextViewRenderer)
             {
                 this.hyperLinkTextViewRenderer = hyperLinkTextViewRenderer;
+                textMsgVm = hyperLinkTextViewRenderer.textMsgVm;
             }
 
             public override void UpdateDrawState(TextPaint ds)
@@ -134,7 +136,7 @@ namespace Obrefen.Support.ConnectApp.Droid.Renderer
                 // sets to the span bounds on a tap.
                 string url = text.Substring(textSelectionStart, textSelectionEnd - textSelectionStart);
                 
-                var msg = hyperLinkTextViewRenderer.textMsgVm.AgentResponse as HyperLinkArticalMessageResponse;
+                var msg = textMsgVm.AgentResponse as HyperLinkArticalMessageResponse;
                 // Articles are matched by title, so with two equal titles only the first one is
                 // opened and marked.
                 var arcticleAction = msg.articalListActions.Find(x => x.documentShortTitle == url);
@@ -143,9 +145,9 @@ namespace Obrefen.Support.ConnectApp.Droid.Renderer
                     // The flag is set before navigation so that a rebuilt cell draws this article
                     // purple.
                     arcticleAction.IsClicked = true;
-                    hyperLinkTextViewRenderer.textMsgVm?.Execute(arcticleAction.documentUrl);
-                    hyperLinkTextViewRenderer.textMsgVm?.ChatPageViewModel.RegisterCoveoArticleClick(arcticleAction);
-                    hyperLinkTextViewRenderer.textMsgVm?.ChatPageViewModel.RegisterCoveoArticleView(arcticleAction);
+                    textMsgVm?.Execute(arcticleAction.documentUrl);
+                    textMsgVm?.ChatPageViewModel.RegisterCoveoArticleClick(arcticleAction);
+                    textMsgVm?.ChatPageViewModel.RegisterCoveoArticleView(arcticleAction);
                 }
                 Color mpurple = Color.FromHex("#800080");
                 var purple = mpurple.ToAndroid();

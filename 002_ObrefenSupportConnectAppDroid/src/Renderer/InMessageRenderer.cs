@@ -32,8 +32,8 @@ namespace Obrefen.Support.ConnectApp.Droid.Renderer
     public class InMessageRenderer : ViewCellRenderer
     {
         /// <summary>
-        /// These fields belong to the renderer, not the cell, so click handlers act on the message
-        /// that was bound most recently.
+        /// These fields belong to the renderer, not the cell, and hold the message bound most
+        /// recently; each button and link is handed the message of its own cell.
         /// </summary>
         ChatPageViewModel chatPageViewModel;
 
@@ -167,7 +167,7 @@ namespace Obrefen.Support.ConnectApp.Droid.Renderer
                                    
                                 // A new layout is inflated for every cell, so each button receives
                                 // a single handler.
-                                btnTask.Click += Handle_Click;
+                                btnTask.Click += (sender, e) => Handle_Click(sender, e, textMsgVm);
 
                                 if (btn.IsClicked)
                                 {
@@ -205,12 +205,12 @@ namespace Obrefen.Support.ConnectApp.Droid.Renderer
         /// An exact label match sends ActionToResponse as a chat message and then marks every
         /// button clicked, which hides them all on the next render.
         /// </summary>
-        private void Handle_Click(object sender, EventArgs e)
+        private void Handle_Click(object sender, EventArgs e, ChatMessage message)
         {
             // if one of the dynamic buttons are clicked
-            TextButtonMessageResponse adaptiveCardResponse = TextMsgVm.AgentResponse as TextButtonMessageResponse;
+            TextButtonMessageResponse adaptiveCardResponse = message.AgentResponse as TextButtonMessageResponse;
             Button btn = (Button)sender;
-            ResponseButton b = ((TextButtonMessageResponse)TextMsgVm.AgentResponse).Buttons.Find(obj => obj.Action.ActionLabel == btn.Text);
+            ResponseButton b = ((TextButtonMessageResponse)message.AgentResponse).Buttons.Find(obj => obj.Action.ActionLabel == btn.Text);
             if (b != null)
             {
                 // send the message
@@ -225,10 +225,10 @@ namespace Obrefen.Support.ConnectApp.Droid.Renderer
             else
             {
                 // this is for ActivitySupportedCards in which button titles contain the agent response as either string or hyperlink
-                b = ((TextButtonMessageResponse)TextMsgVm.AgentResponse).Buttons.Find(obj => obj.Action.ActionLabel.Contains(btn.Text));
+                b = ((TextButtonMessageResponse)message.AgentResponse).Buttons.Find(obj => obj.Action.ActionLabel.Contains(btn.Text));
                 if(b != null)
                 {
-                    TextMsgVm?.Execute(ReturnHyperLinkOrPlainText(b.Action.ActionToResponse, true));
+                    message?.Execute(ReturnHyperLinkOrPlainText(b.Action.ActionToResponse, true));
                 }
             }
         }
@@ -267,10 +267,12 @@ namespace Obrefen.Support.ConnectApp.Droid.Renderer
     class CustomeClickableSpan : ClickableSpan
     {
         InMessageRenderer inMessageRenderer;
+        ChatMessage message;
 
         public CustomeClickableSpan(InMessageRenderer inMessage)
         {
             inMessageRenderer = inMessage;
+            message = inMessage.TextMsgVm;
         }
 
         public override void OnClick(View widget)
@@ -279,14 +281,14 @@ namespace Obrefen.Support.ConnectApp.Droid.Renderer
             int position2 = ((TextView)widget).SelectionEnd;
             int position1 = ((TextView)widget).SelectionStart;
             string link = input.Substring(position1, (position2 - position1));
-            if (link.Contains("http://") || link.Contains("https://"))
+            if (link.StartsWith("http://", StringComparison.OrdinalIgnoreCase) || link.StartsWith("https://", StringComparison.OrdinalIgnoreCase))
             {
-                inMessageRenderer.TextMsgVm?.Execute(link);
+                message?.Execute(link);
             }
             else
             {
                 link = "https://" + link;
-                inMessageRenderer.TextMsgVm?.Execute(link);
+                message?.Execute(link);
             }
 
         }

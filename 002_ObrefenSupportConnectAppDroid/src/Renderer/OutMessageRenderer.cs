@@ -29,8 +29,8 @@ namespace Obrefen.Support.ConnectApp.Droid.Renderer
     public class OutMessageRenderer : ViewCellRenderer
     {
         /// <summary>
-        /// This holds the last message bound; the spans read it on tap, so it reflects whichever
-        /// cell was rendered most recently.
+        /// This holds the last message bound; each span keeps the message of its own cell when it
+        /// is made.
         /// </summary>
         public ChatMessage TextMsgVm { get; set; }
 
@@ -132,10 +132,12 @@ namespace Obrefen.Support.ConnectApp.Droid.Renderer
     class OutMessaageClickableSpan : ClickableSpan
     {
         OutMessageRenderer outMessageRenderer;
+        ChatMessage message;
 
         public OutMessaageClickableSpan(OutMessageRenderer outMessage)
         {
             outMessageRenderer = outMessage;
+            message = outMessage.TextMsgVm;
         }
 
         /// <summary>
@@ -150,12 +152,12 @@ namespace Obrefen.Support.ConnectApp.Droid.Renderer
             string link = input.Substring(position1, (position2 - position1));
             if (link.Contains("http://") || link.Contains("https://"))
             {
-                outMessageRenderer.TextMsgVm?.Execute(link);
+                message?.Execute(link);
             }
             else
             {
                 link = "https://" + link;
-                outMessageRenderer.TextMsgVm?.Execute(link);
+                message?.Execute(link);
             }
         }
     }

@@ -28,8 +28,7 @@ namespace Obrefen.Support.ConnectApp.Droid.Renderer
             LayoutInflater inflater = (LayoutInflater)Forms.Context.GetSystemService(Android.Content.Context.LayoutInflaterService);
 
             var viewItem = item.BindingContext as ChatMessage;
-            // Only the last cell built is kept here, so a tap opens the image of that last bound
-            // item, not necessarily of the row that was tapped.
+            // Only the last cell built is kept here; a tap is handed the item of its own row.
             itemData = item;
             var messageData = viewItem;
 
@@ -58,15 +57,14 @@ namespace Obrefen.Support.ConnectApp.Droid.Renderer
                 itemView.FindViewById<TextView>(Resource.Id.Message).Text = messageData.Text;
                 textView = itemView.FindViewById<TextView>(Resource.Id.Message);
                 textView.SetTextColor(Android.Graphics.Color.Blue);
-                textView.Click += messageClickEvent;
+                textView.Click += (sender, e) => messageClickEvent(sender, e, messageData);
 
                 return itemView;
             }
             return base.GetCellCore(item, convertView, parent, context);
         }
-        void messageClickEvent(object sender, EventArgs e)
+        void messageClickEvent(object sender, EventArgs e, ChatMessage viewItem)
         {
-            var viewItem = itemData.BindingContext as ChatMessage;
             // Uses the view model of the last cell built, so it depends on GetCellCore having run
             // with a ChatMessage first.
             chatpageViewModel.OpenImage(viewItem.SharedURLPath);

@@ -28,9 +28,8 @@ namespace Obrefen.Support.ConnectApp.Droid.Renderer
                 var gd = new GradientDrawable();
                 gd.SetColor((int)A.Graphics.Color.Transparent);
                 Control.SetBackgroundDrawable(gd);
-                // Sets only the no-suggestions flag as raw input type, leaving keyboard layout
-                // unchanged.
-                Control.SetRawInputType(A.Text.InputTypes.TextFlagNoSuggestions);
+                // A text keyboard without suggestions.
+                Control.SetRawInputType(A.Text.InputTypes.ClassText | A.Text.InputTypes.TextFlagNoSuggestions);
             }
         }
     }

@@ -506,7 +506,7 @@ namespace Obrefen.Support.ConnectApp.Droid.Renderer
                     App.Container.Resolve<ChatPageViewModel>().IsAudioEnded = false;
                     App.Container.Resolve<ChatPageViewModel>().CurrentCallType = ChatPageViewModel.ConferenceChannel.AudioVideo;
                     _thumbnailContainer.Visibility = ViewStates.Visible;
-                    _btnFlip.Visibility = ViewStates.Visible;
+                    _btnFlip.Visibility = _btnFlip.Enabled ? ViewStates.Visible : ViewStates.Gone;
                 }
 
                 // Toggle the video. The real track is muted or unmuted only when permission is
@@ -542,7 +542,7 @@ namespace Obrefen.Support.ConnectApp.Droid.Renderer
                     {
                         App.Container.Resolve<ChatPageViewModel>().CurrentCallType = ChatPageViewModel.ConferenceChannel.AudioVideo;
                         twilioVideoChatHelper.VideoUnMute();
-                        UpdateTrackRenderer(twilioVideoChatHelper.CurrentVideoTrack, _thumbnailVideo, activity);
+                        UpdateTrackRenderer(twilioVideoChatHelper.CurrentVideoTrack, twilioVideoChatMgr.ThumbnailClicked ? _primaryVideo : _thumbnailVideo, activity);
                         twilioVideoChatMgr.MuteVideo = false;
                     }
                     if (!twilioVideoChatMgr.ThumbnailClicked)
@@ -966,7 +966,7 @@ namespace Obrefen.Support.ConnectApp.Droid.Renderer
             App.Container.Resolve<ChatPageViewModel>().IsAudioEnded = false;
             App.Container.Resolve<ChatPageViewModel>().CurrentCallType = ChatPageViewModel.ConferenceChannel.AudioVideo;
             _thumbnailContainer.Visibility = ViewStates.Visible;
-            _btnFlip.Visibility = ViewStates.Visible;
+            _btnFlip.Visibility = _btnFlip.Enabled ? ViewStates.Visible : ViewStates.Gone;
             CheckPermissionGrantedVideo();
         }
 
