@@ -10,7 +10,6 @@ using Obrefen.Support.ConnectApp.Interface;
 using Obrefen.Support.ConnectApp.Models;
 using Obrefen.Support.ConnectApp.Resources;
 using Obrefen.Support.ConnectApp.ViewModels;
-using ContentPage = Rg.Plugins.Popup.Pages.PopupPage;
 namespace Obrefen.Support.ConnectApp.Views.Cells
 {
     public partial class UserInfoViewCell : ViewCell, ILiveAgentStatusListener

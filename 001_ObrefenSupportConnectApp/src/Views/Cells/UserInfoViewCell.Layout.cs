@@ -28,7 +28,7 @@ namespace Obrefen.Support.ConnectApp.Views.Cells
         Label ProblemStatementErr;
         StackLayout stackSendButton;
         Button SubmitButton;
-        Label Test;
+        Label BottomSpacer;
 
         void InitializeComponent()
         {
@@ -202,20 +202,20 @@ namespace Obrefen.Support.ConnectApp.Views.Cells
             stackSendButton.Children.Add(SubmitButton);
             UserViewCell.Children.Add(stackSendButton);
 
-            var testStack = new StackLayout
+            var spacerStack = new StackLayout
             {
                 VerticalOptions = LayoutOptions.FillAndExpand,
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 Margin = new Thickness(0, 30, 0, 0)
             };
-            Grid.SetRow(testStack, 20);
-            Test = new Label
+            Grid.SetRow(spacerStack, 20);
+            BottomSpacer = new Label
             {
                 IsVisible = false,
                 LineHeight = 40
             };
-            testStack.Children.Add(Test);
-            UserViewCell.Children.Add(testStack);
+            spacerStack.Children.Add(BottomSpacer);
+            UserViewCell.Children.Add(spacerStack);
 
             View = UserViewCell;
         }

@@ -5,7 +5,7 @@ namespace Obrefen.Support.ConnectApp.Views
     public partial class PreferencesPageTablet : ContentPage
     {
 
-        private void hs()
+        private void ShowStoredRoutingCode()
         {
             // Both fields show the same stored value; the "override_text" key must already exist
             // in Properties, or the indexer throws.
