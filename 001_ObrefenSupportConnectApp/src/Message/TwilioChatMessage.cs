@@ -218,18 +218,16 @@ namespace Obrefen.Support.ConnectApp.Message
             {
                 var messageResponse = new MessageResponse();
 
-                var temMessage = message;
-
                 // Any message that contains "botToken" is dropped without raising an event. The
                 // branch order matters: a bot message is recognized by "botPrefix" before the
                 // video, audio and agent checks run.
-                if (!string.IsNullOrEmpty(temMessage) && !temMessage.Contains("botToken"))
+                if (!string.IsNullOrEmpty(message) && !message.Contains("botToken"))
                 {
-                    if (temMessage.Contains("botPrefix"))
+                    if (message.Contains("botPrefix"))
                     {
-                        if (HelperApi.IsValidJson(temMessage))
+                        if (HelperApi.IsValidJson(message))
                         {
-                            messageResponse = JsonConvert.DeserializeObject<MessageResponse>(temMessage);
+                            messageResponse = JsonConvert.DeserializeObject<MessageResponse>(message);
                             if (!string.IsNullOrEmpty(messageResponse?.CustomTextBox?.Entitlement))
                             {
                                 ChatPageViewModel.EntitlementType = messageResponse?.CustomTextBox?.Entitlement;
@@ -239,11 +237,11 @@ namespace Obrefen.Support.ConnectApp.Message
                             twilioTextChat.SetBotPrefix(messageResponse?.BotPrefix);
                         }
                     }
-                    else if (temMessage.Contains("iSolveWebChannelvideo") && string.IsNullOrEmpty(_dependencyService.Resolve<ITwilioVideoChat>().RoomName))
+                    else if (message.Contains("iSolveWebChannelvideo") && string.IsNullOrEmpty(_dependencyService.Resolve<ITwilioVideoChat>().RoomName))
                     {
-                        if (HelperApi.IsValidJson(temMessage))
+                        if (HelperApi.IsValidJson(message))
                         {
-                            var request = JsonConvert.DeserializeObject<AgentInitiatedConfRequest>(temMessage);
+                            var request = JsonConvert.DeserializeObject<AgentInitiatedConfRequest>(message);
                             if (request != null && !string.IsNullOrEmpty(request.RoomName))
                             {
                                 App.Container.Resolve<ChatPageViewModel>().InitiateConferenceCall(request.Author, request.RoomName, request.Type.ToUpper().Contains("AUDIO"));
@@ -252,12 +250,12 @@ namespace Obrefen.Support.ConnectApp.Message
 
                         }
                     }
-                    else if (temMessage.Contains("iSolveWebChannelaudio") && string.IsNullOrEmpty(_dependencyService.Resolve<ITwilioAudioCall>().ConferenceId))
+                    else if (message.Contains("iSolveWebChannelaudio") && string.IsNullOrEmpty(_dependencyService.Resolve<ITwilioAudioCall>().ConferenceId))
                     {
                         // While audio-over-video is enabled, audio invites are not started here.
-                        if (HelperApi.IsValidJson(temMessage) && !App.Container.Resolve<ChatPageViewModel>().AudioOverVideoEnabled)
+                        if (HelperApi.IsValidJson(message) && !App.Container.Resolve<ChatPageViewModel>().AudioOverVideoEnabled)
                         {
-                            var request = JsonConvert.DeserializeObject<AgentInitiatedConfRequest>(temMessage);
+                            var request = JsonConvert.DeserializeObject<AgentInitiatedConfRequest>(message);
                             if (request != null && !string.IsNullOrEmpty(request.RoomName))
                             {
                                 App.Container.Resolve<ChatPageViewModel>().InitiateAudioConf(request.Author, request.RoomName);
@@ -267,9 +265,9 @@ namespace Obrefen.Support.ConnectApp.Message
 
                         }
                     }
-                    else if (temMessage.Contains("initiatedBy") && !temMessage.Contains("roomName") && HelperApi.IsValidJson(temMessage))
+                    else if (message.Contains("initiatedBy") && !message.Contains("roomName") && HelperApi.IsValidJson(message))
                     {
-                        messageResponse = JsonConvert.DeserializeObject<MessageResponse>(temMessage);
+                        messageResponse = JsonConvert.DeserializeObject<MessageResponse>(message);
                         if (messageResponse.From == "Agent")
                         {
                             if (messageResponse.Type == null)
@@ -288,17 +286,17 @@ namespace Obrefen.Support.ConnectApp.Message
                             ChatPageViewModel.ShouldDisplayAttachment = true;
                             OnMessageRecived(messageResponse);
                         }
-                        if (!HelperApi.IsValidJson(temMessage))
+                        if (!HelperApi.IsValidJson(message))
                         {
-                            string json = "{\"payload\":{\"type\":\"text_msg\",\"actions\":[[{\"actionType\":\"text\",\"actionToResponse\":" + JsonString(temMessage) + ",\"actionLabel\":" + JsonString(temMessage) + "}]]},\"from\":\"Obrefen Live Agent\",\"botPrefix\":\"\",\"showProductName\":\"false\"}";
+                            string json = "{\"payload\":{\"type\":\"text_msg\",\"actions\":[[{\"actionType\":\"text\",\"actionToResponse\":" + JsonString(message) + ",\"actionLabel\":" + JsonString(message) + "}]]},\"from\":\"Obrefen Live Agent\",\"botPrefix\":\"\",\"showProductName\":\"false\"}";
                             messageResponse = JsonConvert.DeserializeObject<MessageResponse>(json);
                             OnMessageRecived(messageResponse);
                             twilioTextChat.SetBotPrefix(messageResponse.BotPrefix);
                         }
                     }
-                    else if (!HelperApi.IsValidJson(temMessage))
+                    else if (!HelperApi.IsValidJson(message))
                     {
-                        string json = "{\"payload\":{\"type\":\"text_msg\",\"actions\":[[{\"actionType\":\"text\",\"actionToResponse\":" + JsonString(temMessage) + ",\"actionLabel\":" + JsonString(temMessage) + "}]]},\"from\":\"Obrefen Live Agent\",\"botPrefix\":\"\",\"showProductName\":\"false\"}";
+                        string json = "{\"payload\":{\"type\":\"text_msg\",\"actions\":[[{\"actionType\":\"text\",\"actionToResponse\":" + JsonString(message) + ",\"actionLabel\":" + JsonString(message) + "}]]},\"from\":\"Obrefen Live Agent\",\"botPrefix\":\"\",\"showProductName\":\"false\"}";
                         messageResponse = JsonConvert.DeserializeObject<MessageResponse>(json);
 
                         OnMessageRecived(messageResponse);

@@ -81,7 +81,7 @@ namespace Obrefen.Support.ConnectApp.Services
                 // language changed, or if there is no cached response. Convert.ToInt32 rounds, so
                 // 29.6 minutes elapsed leaves 0.4, which rounds to 0 and refetches, while 29.2
                 // leaves 0.8, which rounds to 1 and keeps the cache.
-                if ((RefreshedTime == null && NextRefreshTime == null) || Convert.ToInt32(Convert.ToDouble(Convert.ToString((NextRefreshTime - RefreshedTime).Value.TotalMinutes - (DateTime.Now - RefreshedTime).Value.TotalMinutes))) < 1 || !breadCrumbData.UserName.Contains(UserName) || AdminResponse == null || string.IsNullOrEmpty(LangCode) || !LangCode.Contains(GetLanguageCode()))
+                if ((RefreshedTime == null && NextRefreshTime == null) || Convert.ToInt32((NextRefreshTime - RefreshedTime).Value.TotalMinutes - (DateTime.Now - RefreshedTime).Value.TotalMinutes) < 1 || !breadCrumbData.UserName.Contains(UserName) || AdminResponse == null || string.IsNullOrEmpty(LangCode) || !LangCode.Contains(GetLanguageCode()))
                 {
                     LangCode = GetLanguageCode();
                     // The Guest resource is used unless the breadcrumb name no longer contains it.

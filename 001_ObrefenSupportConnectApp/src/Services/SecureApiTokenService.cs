@@ -29,7 +29,7 @@ namespace Obrefen.Support.ConnectApp.Services
                     // 3600 gives a 60-minute window. After 56 minutes, 4 minutes remain and the
                     // cached token is returned. After 57.4 minutes, 2.6 rounds to 3, which is not
                     // more than 3, so a new token is fetched.
-                    if (Convert.ToInt32(Convert.ToDouble(Convert.ToString(DateDelta - (DateTime.Now - RefreshedTime).Value.TotalMinutes))) > 3)
+                    if (Convert.ToInt32(DateDelta - (DateTime.Now - RefreshedTime).Value.TotalMinutes) > 3)
                     {
                         return SessionToken;
                     }
@@ -64,17 +64,17 @@ namespace Obrefen.Support.ConnectApp.Services
                         using (var jsonReader = new Newtonsoft.Json.JsonTextReader(streamReader))
                         {
                             var serializer = new Newtonsoft.Json.JsonSerializer();
-                            var vm = serializer.Deserialize<SecureApiResponse>(jsonReader);
+                            var tokenResponse = serializer.Deserialize<SecureApiResponse>(jsonReader);
                             // A null body or a missing access_token leaves the cache empty, so the
                             // next call fetches again.
-                            SessionToken = vm?.access_token;
+                            SessionToken = tokenResponse?.access_token;
                             // 3000 seconds applies only when the body is null. If expires_in won't
                             // parse, TryParse sets 0, so NextRefreshTime equals RefreshedTime and
                             // the next call refreshes.
                             int timeoutSeconds = 3000;
-                            if (vm != null)
+                            if (tokenResponse != null)
                             {
-                                int.TryParse(vm.expires_in, out timeoutSeconds);
+                                int.TryParse(tokenResponse.expires_in, out timeoutSeconds);
                             }
                             RefreshedTime = DateTime.Now;
                             NextRefreshTime = DateTime.Now.AddSeconds(timeoutSeconds);

@@ -203,7 +203,7 @@ namespace Obrefen.Support.ConnectApp.Services
                 // Reuses the cached token only if more than 10 minutes remain of the 59-minute
                 // window. Example: refreshed at 12:00, next refresh at 12:59, now 12:45 gives 59 -
                 // 45 = 14, so it is reused; at 12:50 the result is 9 and a new token is fetched.
-                if (Convert.ToInt32(Convert.ToDouble(Convert.ToString(TotalMinutes - ts.TotalMinutes))) > 10)
+                if (Convert.ToInt32(TotalMinutes - ts.TotalMinutes) > 10)
                 {
                     // The cache also has to match the caller's identity, language and country. Any
                     // change to these forces a new request.

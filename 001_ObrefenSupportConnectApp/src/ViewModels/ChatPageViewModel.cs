@@ -1507,7 +1507,7 @@ namespace Obrefen.Support.ConnectApp.ViewModels
                 await TwilioTextChatService.SendMessage("FirstTimeoutHit");
                 System.Console.WriteLine("======================Y I AM CALLED TWICE======================");
             }
-            else if (IsFirstTimeout && counter > (Convert.ToInt32(firstTimeoutValue) + Convert.ToInt32(finalTimeoutValue)))
+            else if (IsFirstTimeout && counter > (firstTimeoutValue + finalTimeoutValue))
             {
                 // Stopping the timer also clears IsFirstTimeout, so a later StartTimerToRun begins
                 // a fresh cycle.

@@ -90,7 +90,7 @@ namespace Obrefen.Support.ConnectApp.ViewModels
             await PopupNavigation.Instance.PopAsync();
             // Name, email and user details come from the chat service's breadcrumb data, so this
             // assumes a chat session has populated it.
-            var d = App.Container.Resolve<ITwilioChatSvc>().GetBreadCrumbData();
+            var breadCrumbData = App.Container.Resolve<ITwilioChatSvc>().GetBreadCrumbData();
             feedbackReq = new FeedbackRequest
             {
                 SessionId = Constants.ChannelId,
@@ -98,11 +98,11 @@ namespace Obrefen.Support.ConnectApp.ViewModels
                 FeedbackComment = editorText,
                 FeedbackChannel = Constants.FeedbackChannel,
                 Device = Device.Idiom.ToString(),
-                Email = d.Email,
+                Email = breadCrumbData.Email,
                 FeedbackDateTime = DateTime.Now.ToString("MMMM dd"),
-                UserName = d.UserName,
-                FirstName = d.FirstName,
-                LastName = d.LastName,
+                UserName = breadCrumbData.UserName,
+                FirstName = breadCrumbData.FirstName,
+                LastName = breadCrumbData.LastName,
                 Platform = Device.RuntimePlatform,
                 Manufacturer = DeviceInfo.Manufacturer,
                 BrowserName = string.Empty,

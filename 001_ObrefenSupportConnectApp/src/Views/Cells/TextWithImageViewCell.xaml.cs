@@ -37,11 +37,11 @@ namespace Obrefen.Support.ConnectApp.Views.Cells
             ImageList = ((BindingContext as ChatMessage)?.AgentResponse as Message.Response.ImageGalleryResponse)?.ButtonImageList;
             if (ImageList != null)
             {
-                Set();
+                AddImageButtons();
             }
         }
 
-        private void Set()
+        private void AddImageButtons()
         {
             gridLayout.RowDefinitions.Add(new RowDefinition());
 
@@ -56,7 +56,7 @@ namespace Obrefen.Support.ConnectApp.Views.Cells
 
                     var product = ImageList[count++];
 
-                    var im = new Frame
+                    var imageFrame = new Frame
                     {
                         BorderColor = Color.Green,
                         CornerRadius = 5,
@@ -64,7 +64,7 @@ namespace Obrefen.Support.ConnectApp.Views.Cells
                         Margin = 10
                     };
 
-                    var s = new StackLayout
+                    var imageStack = new StackLayout
                     {
                         VerticalOptions = LayoutOptions.FillAndExpand,
                         HorizontalOptions = LayoutOptions.FillAndExpand
@@ -96,17 +96,17 @@ namespace Obrefen.Support.ConnectApp.Views.Cells
                         };
 
                         imgButton.Clicked += OnImageButtonClicked;
-                        s.Children.Add(label);
-                        s.Children.Add(imgButton);
+                        imageStack.Children.Add(label);
+                        imageStack.Children.Add(imgButton);
 
-                        im.Content = s;
+                        imageFrame.Content = imageStack;
                         var tapGestureRecognizer = new TapGestureRecognizer();
                         tapGestureRecognizer.Tapped += OnTapped;
-                        s.GestureRecognizers.Add(tapGestureRecognizer);
+                        imageStack.GestureRecognizers.Add(tapGestureRecognizer);
 
 
                         gridLayout.VerticalOptions = LayoutOptions.FillAndExpand;
-                        gridLayout.Children.Add(im, k, i);
+                        gridLayout.Children.Add(imageFrame, k, i);
                     }
                 }
             }
@@ -115,11 +115,11 @@ namespace Obrefen.Support.ConnectApp.Views.Cells
         private void OnImageButtonClicked(object sender, EventArgs e)
         {
             
-            CustomImageButton sampleImageButton = (CustomImageButton)sender;
-            if (sampleImageButton.Text != null)
+            CustomImageButton tappedButton = (CustomImageButton)sender;
+            if (tappedButton.Text != null)
             {
                 gridLayout.HeightRequest = 5;
-                chatpageViewModel.SendMessage(sampleImageButton.Text);
+                chatpageViewModel.SendMessage(tappedButton.Text);
                 gridLayout.IsEnabled = false;
             }
         }
@@ -143,13 +143,13 @@ namespace Obrefen.Support.ConnectApp.Views.Cells
             {
                 var end = DateTime.Now;
                 var responseTime = end - start;
-                var d = new Dictionary<string, string>
+                var properties = new Dictionary<string, string>
                 {
                     { "Method", "GetImage" },
                     { "url", url },
                     { "ResponseTime", responseTime.ToString() }
                 };
-                Crashes.TrackError(ex, d);
+                Crashes.TrackError(ex, properties);
             }
             return null;
         }
