@@ -38,7 +38,7 @@ namespace Obrefen.Support.ConnectApp.Services.Authentication
         public List<Claim> GetClaims(string token, AuthMechanism authMechanism)
         {
             var result = new List<Claim>();
-            var jwtHandler = new JwtSecurityToken(token);
+            var jwtToken = new JwtSecurityToken(token);
 
             string claim_Email = "email";
             string claim_FirstName = authMechanism == AuthMechanism.AzureB2C ? "given_name" : "firstname";
@@ -46,7 +46,7 @@ namespace Obrefen.Support.ConnectApp.Services.Authentication
             string claim_PreferredLan = "preferredLanguage";
             string claim_telephoneno = "telephonenumber";
 
-            foreach (var claim in jwtHandler.Claims)
+            foreach (var claim in jwtToken.Claims)
             {
                 if (claim.Type == claim_Email)
                 {
@@ -159,9 +159,9 @@ namespace Obrefen.Support.ConnectApp.Services.Authentication
             var user = GetLoggedInUser();
             if (user != null && !string.IsNullOrEmpty(user.Email))
             {
-                var jwtHandler = new JwtSecurityToken(user.JwtToken);
+                var jwtToken = new JwtSecurityToken(user.JwtToken);
 
-                foreach (var claim in jwtHandler.Claims)
+                foreach (var claim in jwtToken.Claims)
                 {
                     if (claim.Type == "exp")
                         valid = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddSeconds(double.Parse(claim.Value)) > DateTime.UtcNow;
