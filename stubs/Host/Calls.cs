@@ -98,7 +98,7 @@ namespace Obrefen.Support.ConnectApp.Host
             var viewmodel = App.Container.Resolve<ChatPageViewModel>();
             if (viewmodel.AudioOverVideoEnabled)
             {
-                viewmodel.IsAudioEnded = viewmodel.CurrentCallType == ChatPageViewModel.ConferenceChannel.Voice;
+                viewmodel.IsAudioEnded = viewmodel.CurrentCallType == ChatPageViewModel.ConferenceChannel.Audio;
                 viewmodel.CurrentCallType = ChatPageViewModel.ConferenceChannel.None;
             }
             IsVideoCallInprogress = false;

@@ -12,15 +12,6 @@ namespace Obrefen.Support.ConnectApp.Models
         MessageSent,
         MessageDeliveryFailed,
         UserAdded,
-        StatusUpdate,
-
-        // The names the platform chat managers report, each the status it means.
-        GenericMessage = StatusUpdate,
-        SessionRequestException = Failed,
-        CreateChatChannelSuccess = ChannelCreated,
-        CreateChatChannelError = ChannelCreationFailed,
-        AddConferenceUserSuccess = UserAdded,
-        SendMessageSuccess = MessageSent,
-        SendMessageError = MessageDeliveryFailed
+        StatusUpdate
     }
 }

@@ -20,9 +20,6 @@ namespace Obrefen.Support.ConnectApp.Models
         transfer_info,
         audioDecline,
         videoDecline,
-        periodic_whisper_message,
-
-        // The name the Android bubble renderer reads for text_and_button.
-        TEXT_BUTTONS = text_and_button
+        periodic_whisper_message
     }
 }

@@ -1812,12 +1812,6 @@ namespace Obrefen.Support.ConnectApp.ViewModels
             None = 0,
             Audio = 1,
             Video = 2,
-
-            // The names the Android call screens use, each the channel it means.
-            AudioCall = Audio,
-            Voice = Audio,
-            VideoCall = Video,
-            AudioVideo = Video,
         }
     }
 }

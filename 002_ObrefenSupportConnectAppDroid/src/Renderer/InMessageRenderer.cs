@@ -108,7 +108,7 @@ namespace Obrefen.Support.ConnectApp.Droid.Renderer
                     }
 
                     // Buttons
-                    if ((TextMsgVm.AgentResponse as TextButtonMessageResponse) != null && TextMsgVm.AgentResponse.MessageType == ResponseType.TEXT_BUTTONS)
+                    if ((TextMsgVm.AgentResponse as TextButtonMessageResponse) != null && TextMsgVm.AgentResponse.MessageType == ResponseType.text_and_button)
                     {
                         // Once any button has been clicked, all ten slots are hidden and the
                         // bubble shows only text.

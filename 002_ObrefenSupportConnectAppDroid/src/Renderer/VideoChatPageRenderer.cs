@@ -159,7 +159,7 @@ namespace Obrefen.Support.ConnectApp.Droid.Renderer
             // on.
             var cameraAvailable = TwilioVideoChatHelper.Cameras.Count() > 1;
             _btnFlip.Enabled = cameraAvailable;
-            _btnFlip.Visibility = cameraAvailable && App.Container.Resolve<ChatPageViewModel>().CurrentCallType == ChatPageViewModel.ConferenceChannel.AudioVideo ? ViewStates.Visible : ViewStates.Gone;
+            _btnFlip.Visibility = cameraAvailable && App.Container.Resolve<ChatPageViewModel>().CurrentCallType == ChatPageViewModel.ConferenceChannel.Video ? ViewStates.Visible : ViewStates.Gone;
             // Makes the hardware volume keys control call volume rather than media volume while
             // this screen is shown.
             activity.VolumeControlStream = global::Android.Media.Stream.VoiceCall;
@@ -267,7 +267,7 @@ namespace Obrefen.Support.ConnectApp.Droid.Renderer
             // the call type is reset to None for the next call.
             if (App.Container.Resolve<ChatPageViewModel>().AudioOverVideoEnabled)
             {
-                if (App.Container.Resolve<ChatPageViewModel>().CurrentCallType == ChatPageViewModel.ConferenceChannel.Voice)
+                if (App.Container.Resolve<ChatPageViewModel>().CurrentCallType == ChatPageViewModel.ConferenceChannel.Audio)
                 {
                     App.Container.Resolve<ChatPageViewModel>().IsAudioEnded = true;
                 }
@@ -485,7 +485,7 @@ namespace Obrefen.Support.ConnectApp.Droid.Renderer
             if (twilioVideoChatMgr.IsAgentInitiatedCall && twilioVideoChatHelper.CurrentVideoTrack == null)
             {
                 // If the call type is already AudioVideo, both tracks are started together.
-                if (App.Container.Resolve<ChatPageViewModel>().CurrentCallType == ChatPageViewModel.ConferenceChannel.AudioVideo)
+                if (App.Container.Resolve<ChatPageViewModel>().CurrentCallType == ChatPageViewModel.ConferenceChannel.Video)
                 {
                     StartConferenceWithPermission();
 
@@ -504,7 +504,7 @@ namespace Obrefen.Support.ConnectApp.Droid.Renderer
                 if (twilioVideoChatMgr.IsPermissionGranted)
                 {
                     App.Container.Resolve<ChatPageViewModel>().IsAudioEnded = false;
-                    App.Container.Resolve<ChatPageViewModel>().CurrentCallType = ChatPageViewModel.ConferenceChannel.AudioVideo;
+                    App.Container.Resolve<ChatPageViewModel>().CurrentCallType = ChatPageViewModel.ConferenceChannel.Video;
                     _thumbnailContainer.Visibility = ViewStates.Visible;
                     _btnFlip.Visibility = _btnFlip.Enabled ? ViewStates.Visible : ViewStates.Gone;
                 }
@@ -540,7 +540,7 @@ namespace Obrefen.Support.ConnectApp.Droid.Renderer
                 {
                     if (twilioVideoChatMgr.IsPermissionGranted)
                     {
-                        App.Container.Resolve<ChatPageViewModel>().CurrentCallType = ChatPageViewModel.ConferenceChannel.AudioVideo;
+                        App.Container.Resolve<ChatPageViewModel>().CurrentCallType = ChatPageViewModel.ConferenceChannel.Video;
                         twilioVideoChatHelper.VideoUnMute();
                         UpdateTrackRenderer(twilioVideoChatHelper.CurrentVideoTrack, twilioVideoChatMgr.ThumbnailClicked ? _primaryVideo : _thumbnailVideo, activity);
                         twilioVideoChatMgr.MuteVideo = false;
@@ -573,7 +573,7 @@ namespace Obrefen.Support.ConnectApp.Droid.Renderer
             // first tap never also toggles mute.
             if (twilioVideoChatMgr.IsAgentInitiatedCall && twilioVideoChatHelper.CurrentAudioTrack == null)
             {
-                if (App.Container.Resolve<ChatPageViewModel>().CurrentCallType == ChatPageViewModel.ConferenceChannel.Voice)
+                if (App.Container.Resolve<ChatPageViewModel>().CurrentCallType == ChatPageViewModel.ConferenceChannel.Audio)
                 {
                     StartConferenceWithPermission();
 
@@ -801,7 +801,7 @@ namespace Obrefen.Support.ConnectApp.Droid.Renderer
             // A voice call with audio-over-video enabled overrides all of the above. The video
             // views are hidden and the local video stays muted whatever MuteVideo says.
             if (App.Container.Resolve<ChatPageViewModel>().AudioOverVideoEnabled
-                && App.Container.Resolve<ChatPageViewModel>().CurrentCallType == ChatPageViewModel.ConferenceChannel.Voice)
+                && App.Container.Resolve<ChatPageViewModel>().CurrentCallType == ChatPageViewModel.ConferenceChannel.Audio)
             {
                 _primaryVideo.Visibility = ViewStates.Invisible;
                 _thumbnailContainer.Visibility = ViewStates.Gone;
@@ -846,7 +846,7 @@ namespace Obrefen.Support.ConnectApp.Droid.Renderer
             // This must stay last, so that a voice-only call hides all video views whatever the
             // remote state is.
             if (App.Container.Resolve<ChatPageViewModel>().AudioOverVideoEnabled
-               && App.Container.Resolve<ChatPageViewModel>().CurrentCallType == ChatPageViewModel.ConferenceChannel.Voice)
+               && App.Container.Resolve<ChatPageViewModel>().CurrentCallType == ChatPageViewModel.ConferenceChannel.Audio)
             {
                 _primaryVideo.Visibility = ViewStates.Invisible;
                 _thumbnailVideo.Visibility = ViewStates.Gone;
@@ -873,7 +873,7 @@ namespace Obrefen.Support.ConnectApp.Droid.Renderer
             {
                 StartCameraLater();
 
-                if (App.Container.Resolve<ChatPageViewModel>().CurrentCallType == ChatPageViewModel.ConferenceChannel.AudioVideo)
+                if (App.Container.Resolve<ChatPageViewModel>().CurrentCallType == ChatPageViewModel.ConferenceChannel.Video)
                 {
                   
                     // This runs right after the request starts, before the user answers, so it
@@ -885,7 +885,7 @@ namespace Obrefen.Support.ConnectApp.Droid.Renderer
             else
             {
                 CheckCallPermissions();
-                if (App.Container.Resolve<ChatPageViewModel>().CurrentCallType == ChatPageViewModel.ConferenceChannel.AudioVideo)
+                if (App.Container.Resolve<ChatPageViewModel>().CurrentCallType == ChatPageViewModel.ConferenceChannel.Video)
                 {
 
                     CheckPermissionGrantedVideo();
@@ -903,7 +903,7 @@ namespace Obrefen.Support.ConnectApp.Droid.Renderer
         //Start agent initiated Conference call with both audio & video after permission is granted
         private void StartCameraLater()
         {
-            if (App.Container.Resolve<ChatPageViewModel>().CurrentCallType == ChatPageViewModel.ConferenceChannel.AudioVideo)
+            if (App.Container.Resolve<ChatPageViewModel>().CurrentCallType == ChatPageViewModel.ConferenceChannel.Video)
             {
                 if (twilioVideoChatHelper.CurrentVideoTrack == null || twilioVideoChatHelper.CurrentAudioTrack == null)
                 {
@@ -964,7 +964,7 @@ namespace Obrefen.Support.ConnectApp.Droid.Renderer
             twilioVideoChatHelper.JoinRoomWithAudio();
             twilioVideoChatHelper.Mute(twilioVideoChatMgr.MuteAudio);
             App.Container.Resolve<ChatPageViewModel>().IsAudioEnded = false;
-            App.Container.Resolve<ChatPageViewModel>().CurrentCallType = ChatPageViewModel.ConferenceChannel.AudioVideo;
+            App.Container.Resolve<ChatPageViewModel>().CurrentCallType = ChatPageViewModel.ConferenceChannel.Video;
             _thumbnailContainer.Visibility = ViewStates.Visible;
             _btnFlip.Visibility = _btnFlip.Enabled ? ViewStates.Visible : ViewStates.Gone;
             CheckPermissionGrantedVideo();

@@ -51,7 +51,7 @@ namespace Obrefen.Support.ConnectApp.Droid.TwilioCommunication.TextChat
         /// </summary>
         public void CreateChannel(object chatClient)
         {
-            TwilioMessage.OnStatusUpdate(OperationStatus.GenericMessage,
+            TwilioMessage.OnStatusUpdate(OperationStatus.StatusUpdate,
                 "Channel creation request sent - " + DateTime.Now.ToString());
             // Cleared first so IsSessionInitialized stays false until the new channel is
             // subscribed.
@@ -113,7 +113,7 @@ namespace Obrefen.Support.ConnectApp.Droid.TwilioCommunication.TextChat
         public async Task CreateClient(ITwilioChatSvc twilioChatSvc, ITwilioMessage message)
         {
             TwilioMessage = message;
-            message.OnStatusUpdate(OperationStatus.GenericMessage, "Get SessionToken request sent -" + DateTime.Now.ToString());
+            message.OnStatusUpdate(OperationStatus.StatusUpdate, "Get SessionToken request sent -" + DateTime.Now.ToString());
             try
             {
                 // A null service is turned into an exception so it goes through the same error
@@ -123,19 +123,19 @@ namespace Obrefen.Support.ConnectApp.Droid.TwilioCommunication.TextChat
                 // An empty token ends setup with an error and no client is created.
                 if (string.IsNullOrEmpty(SessionToken))
                 {
-                    TwilioMessage.OnError(OperationStatus.SessionRequestException,
+                    TwilioMessage.OnError(OperationStatus.Failed,
                         "Failed to create the client. Ensure that you are connected to internet and token service is running");
                     return;
                 }
-                message.OnStatusUpdate(OperationStatus.GenericMessage, "Token received- " + DateTime.Now.ToString());
-                message.OnStatusUpdate(OperationStatus.GenericMessage, "Create ChatClient request sent- " + DateTime.Now.ToString());
+                message.OnStatusUpdate(OperationStatus.StatusUpdate, "Token received- " + DateTime.Now.ToString());
+                message.OnStatusUpdate(OperationStatus.StatusUpdate, "Create ChatClient request sent- " + DateTime.Now.ToString());
                 Com.Twilio.Chat.ChatClient.Create(global::Android.App.Application.Context, SessionToken,
                     new Com.Twilio.Chat.ChatClient.ClientProperties.Builder().CreateProperties(), new ChatClientCallbackListener(this));
             }
             catch (System.Exception e)
             {
                 Crashes.TrackError(e);
-                TwilioMessage.OnError(OperationStatus.SessionRequestException,
+                TwilioMessage.OnError(OperationStatus.Failed,
                     e.Message);
                 App.Container.Resolve<ChatPageViewModel>().DisplayGenericError();
             }
@@ -226,9 +226,9 @@ namespace Obrefen.Support.ConnectApp.Droid.TwilioCommunication.TextChat
             RaiseConferenceUserUpdateEvent();
             if (!string.IsNullOrEmpty(e?.Member?.Identity))
             {
-                TwilioMessage.OnStatusUpdate(OperationStatus.GenericMessage,
+                TwilioMessage.OnStatusUpdate(OperationStatus.StatusUpdate,
                     $"User got added to the channel. {e?.Member?.Identity} {DateTime.Now.ToString()}");
-                TwilioMessage.OnSuccess(OperationStatus.AddConferenceUserSuccess, "User added to the channel. " + DateTime.Now.ToString());
+                TwilioMessage.OnSuccess(OperationStatus.UserAdded, "User added to the channel. " + DateTime.Now.ToString());
             }
         }
 

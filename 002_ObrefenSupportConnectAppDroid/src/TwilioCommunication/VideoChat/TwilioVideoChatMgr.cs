@@ -154,12 +154,12 @@ namespace Obrefen.Support.ConnectApp.Droid.TwilioCommunication.VideoChat
             // for a video call.
             if (viewmodel.AudioOverVideoEnabled)
             {
-                if (viewmodel.CurrentCallType == ChatPageViewModel.ConferenceChannel.VideoCall)
+                if (viewmodel.CurrentCallType == ChatPageViewModel.ConferenceChannel.Video)
                 {
                     MuteAudio = false;
                     MuteVideo = false;
                 }
-                else if (viewmodel.CurrentCallType == ChatPageViewModel.ConferenceChannel.AudioCall)
+                else if (viewmodel.CurrentCallType == ChatPageViewModel.ConferenceChannel.Audio)
                 {
                     MuteVideo = true;
                     MuteAudio = false;

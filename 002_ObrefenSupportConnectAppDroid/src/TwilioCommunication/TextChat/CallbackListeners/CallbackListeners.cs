@@ -23,12 +23,12 @@ namespace Obrefen.Support.ConnectApp.Droid.TwilioCommunication.TextChat.Callback
         public override void OnError(ErrorInfo errorInfo)
         {
             base.OnError(errorInfo);
-            twilioTextChatMgr.TwilioMessage.OnError(OperationStatus.SessionRequestException, "Chat client creation failed." + errorInfo?.Message);
+            twilioTextChatMgr.TwilioMessage.OnError(OperationStatus.Failed, "Chat client creation failed." + errorInfo?.Message);
         }
 
         public override void OnSuccess(ChatClient result)
         {
-            twilioTextChatMgr.TwilioMessage.OnSuccess(OperationStatus.GenericMessage,
+            twilioTextChatMgr.TwilioMessage.OnSuccess(OperationStatus.StatusUpdate,
                 "Chat client created. " + DateTime.Now.ToString());
             twilioTextChatMgr.CreateChannel(result);
         }
@@ -46,7 +46,7 @@ namespace Obrefen.Support.ConnectApp.Droid.TwilioCommunication.TextChat.Callback
         public override void OnError(ErrorInfo errorInfo)
         {
             base.OnError(errorInfo);
-            twilioTextChatMgr.TwilioMessage.OnError(OperationStatus.CreateChatChannelError, errorInfo?.Message + " " + DateTime.Now.ToString());
+            twilioTextChatMgr.TwilioMessage.OnError(OperationStatus.ChannelCreationFailed, errorInfo?.Message + " " + DateTime.Now.ToString());
         }
 
         /// <summary>
@@ -60,11 +60,11 @@ namespace Obrefen.Support.ConnectApp.Droid.TwilioCommunication.TextChat.Callback
                 // Subscribes before joining so the member-added event from the join is not missed.
                 twilioTextChatMgr.SubscribeToChannelEvents(result);
                 twilioTextChatMgr.AddUser(result);
-                twilioTextChatMgr.TwilioMessage.OnSuccess(OperationStatus.CreateChatChannelSuccess,
+                twilioTextChatMgr.TwilioMessage.OnSuccess(OperationStatus.ChannelCreated,
                     "Channel Sid: " + result.Sid.ToUpper() + " - " + DateTime.Now.ToString());
             }
             else
-                twilioTextChatMgr.TwilioMessage.OnError(OperationStatus.CreateChatChannelError,
+                twilioTextChatMgr.TwilioMessage.OnError(OperationStatus.ChannelCreationFailed,
                     "Channel creation failed - " + DateTime.Now.ToString());
         }
     }
@@ -81,7 +81,7 @@ namespace Obrefen.Support.ConnectApp.Droid.TwilioCommunication.TextChat.Callback
         public override void OnError(ErrorInfo errorInfo)
         {
             base.OnError(errorInfo);
-            twilioTextChatMgr.TwilioMessage.OnError(OperationStatus.SessionRequestException,
+            twilioTextChatMgr.TwilioMessage.OnError(OperationStatus.Failed,
                 "Failed to add user: " + errorInfo?.Message + " " + DateTime.Now.ToString());
         }
 
@@ -110,7 +110,7 @@ namespace Obrefen.Support.ConnectApp.Droid.TwilioCommunication.TextChat.Callback
         public override void OnError(ErrorInfo errorInfo)
         {
             base.OnError(errorInfo);
-            twilioTextChatMgr.TwilioMessage.OnError(OperationStatus.SendMessageError, "Message Couldn't be delivered. ErrorCode:" + errorInfo?.Code);
+            twilioTextChatMgr.TwilioMessage.OnError(OperationStatus.MessageDeliveryFailed, "Message Couldn't be delivered. ErrorCode:" + errorInfo?.Code);
             string json = JsonConvert.SerializeObject(errorInfo, Formatting.Indented);
         }
 
@@ -126,7 +126,7 @@ namespace Obrefen.Support.ConnectApp.Droid.TwilioCommunication.TextChat.Callback
             {
                 DependencyService.Resolve<ITwilioAudioCall>().OnRoomDetailsSentSuccess();
             }
-            twilioTextChatMgr.TwilioMessage.OnSuccess(OperationStatus.SendMessageSuccess, null);
+            twilioTextChatMgr.TwilioMessage.OnSuccess(OperationStatus.MessageSent, null);
         }
     }
 
