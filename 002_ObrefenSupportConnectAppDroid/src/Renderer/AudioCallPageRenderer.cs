@@ -8,7 +8,6 @@ using Java.Lang;
 using Android.Graphics;
 using Android.Widget;
 using TwilioVoice;
-using ArraySet = Android.Support.V4.Util.ArraySet;
 using Android.Support.V7.Widget;
 using Android.Media;
 using System.Collections.Generic;
@@ -100,7 +99,7 @@ namespace Obrefen.Support.ConnectApp.Droid.Renderer
             _agentName = FindViewById<TextView>(Resource.Id.AgentName);
             _audioLoading = FindViewById<Android.Widget.ProgressBar>(Resource.Id.audioLoading);
 
-            _btnEndCall.Click += OnCancelButtonClick; ;
+            _btnEndCall.Click += OnCancelButtonClick;
             _btnMute.Click += OnMuteClicked;
             _btnMessage.Click += OnMessageButtonClick;
             ShowAudioScreen();

@@ -98,7 +98,7 @@ namespace Obrefen.Support.ConnectApp.Droid.Renderer
             // Radius 10 and stroke width 2 are raw pixel values, so they are not scaled for screen
             // density.
             gradientDrawable.SetCornerRadius(10);
-            gradientDrawable.SetStroke(2, ((Color)Color.Black).ToAndroid());
+            gradientDrawable.SetStroke(2, Color.Black.ToAndroid());
             this.Control.Background = gradientDrawable;
         }
 

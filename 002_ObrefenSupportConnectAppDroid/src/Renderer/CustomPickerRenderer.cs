@@ -40,7 +40,7 @@ namespace Obrefen.Support.ConnectApp.Droid.Renderer
             // passed on but AddPickerStyles does not read it.
             if (Control != null && Element != null && !string.IsNullOrEmpty(element.Image))
             {
-                Control.Background = (Drawable)AddPickerStyles(element.Image);
+                Control.Background = AddPickerStyles(element.Image);
             }
             // TwoLetterISOLanguageName of en-US is "en", so the Java locale carries language only,
             // with no region.

@@ -34,7 +34,7 @@ namespace Obrefen.Support.ConnectApp.Droid.Renderer
 
             if (Control != null && Element != null && !string.IsNullOrEmpty(element.Image))
             {
-                Control.Background = (Drawable)AddPickerStyles(element.Image);
+                Control.Background = AddPickerStyles(element.Image);
             }
 
             // Forcing en-US gives the language "en" for the picker text locale and for the

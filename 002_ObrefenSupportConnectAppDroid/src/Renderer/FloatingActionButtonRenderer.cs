@@ -6,8 +6,6 @@ using Xamarin.Forms.Platform.Android;
 using Xamarin.Forms.Platform.Android.AppCompat;
 using Obrefen.Support.ConnectApp.Renderer;
 using ColorExtensions = Xamarin.Forms.Platform.Android.ColorExtensions;
-using ContextExtensions = Android.Content.Context;
-using ViewExtensions = Xamarin.Forms.Platform.Android.ViewExtensions;
 
 [assembly: ExportRenderer(typeof(FloatingActionButton), typeof(Obrefen.Support.ConnectApp.Droid.Renderer.FloatingActionButtonRenderer))]
 namespace Obrefen.Support.ConnectApp.Droid.Renderer

@@ -27,10 +27,9 @@ namespace Obrefen.Support.ConnectApp.Droid.Renderer
         {
             LayoutInflater inflater = (LayoutInflater)Forms.Context.GetSystemService(Android.Content.Context.LayoutInflaterService);
 
-            var viewItem = item.BindingContext as ChatMessage;
             // Only the last cell built is kept here; a tap is handed the item of its own row.
             itemData = item;
-            var messageData = viewItem;
+            var messageData = item.BindingContext as ChatMessage;
 
             if (messageData != null)
             {

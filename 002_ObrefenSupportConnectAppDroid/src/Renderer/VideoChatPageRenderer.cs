@@ -54,7 +54,7 @@ namespace Obrefen.Support.ConnectApp.Droid.Renderer
         /// This casts the video-chat service to ITwilioChat. It throws InvalidCastException if the
         /// registered implementation does not also implement ITwilioChat.
         /// </summary>
-        private string TWILIO_ACCESS_TOKEN => ((ITwilioChat)DependencyService.Resolve<ITwilioVideoChat>()).SessionToken;
+        private string TWILIO_ACCESS_TOKEN => DependencyService.Resolve<ITwilioVideoChat>().SessionToken;
 
         private string _localVideoTrackId;
 
@@ -496,7 +496,7 @@ namespace Obrefen.Support.ConnectApp.Droid.Renderer
                 }
                 else
                 {
-                    ((MainActivity)activity).CheckVideoCallPermissions(() => JoinVideoCall());
+                    activity.CheckVideoCallPermissions(() => JoinVideoCall());
                 }
             }
             else
@@ -584,7 +584,7 @@ namespace Obrefen.Support.ConnectApp.Droid.Renderer
                 }
                 else
                 {
-                    ((MainActivity)activity).CheckVideoCallPermissions(() => JoinAudioCall());
+                    activity.CheckVideoCallPermissions(() => JoinAudioCall());
                 }
                 return;
             }
@@ -867,9 +867,9 @@ namespace Obrefen.Support.ConnectApp.Droid.Renderer
         {
             // True only when both the camera and the microphone are already granted. Otherwise
             // MainActivity requests them and starts the camera in the callback.
-            var requestPermissions = ContextCompat.CheckSelfPermission(activity, Android.Manifest.Permission.Camera) == Android.Content.PM.Permission.Granted &&
+            var permissionsGranted = ContextCompat.CheckSelfPermission(activity, Android.Manifest.Permission.Camera) == Android.Content.PM.Permission.Granted &&
                 ContextCompat.CheckSelfPermission(activity, Android.Manifest.Permission.RecordAudio) == Android.Content.PM.Permission.Granted;
-            if (requestPermissions)
+            if (permissionsGranted)
             {
                 StartCameraLater();
 
@@ -896,7 +896,7 @@ namespace Obrefen.Support.ConnectApp.Droid.Renderer
 
         void CheckCallPermissions()
         {
-            ((MainActivity)activity).CheckVideoCallPermissions(() => StartCameraLater());
+            activity.CheckVideoCallPermissions(() => StartCameraLater());
 
         }
 

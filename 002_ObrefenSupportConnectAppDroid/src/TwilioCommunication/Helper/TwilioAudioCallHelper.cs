@@ -109,7 +109,7 @@ namespace Obrefen.Support.ConnectApp.Droid.TwilioCommunication.Helper
         {
             audioSetFocus?.SetAudioFocus(true);
             Console.Write("Connected");
-            ((InternalCall)activeCall)?.Mute(AudioCallManager.MuteAudio);
+            activeCall?.Mute(AudioCallManager.MuteAudio);
             activeCall = call;
             AudioCallManager.IsAudioCallInprogress = true;
             IsAudioConnected = true;
@@ -131,7 +131,7 @@ namespace Obrefen.Support.ConnectApp.Droid.TwilioCommunication.Helper
             // Leaves the audio page first; CloseScreen only navigates once per session because of
             // its flag.
             CloseScreen();
-            ((InternalCall)activeCall)?.Disconnect();
+            activeCall?.Disconnect();
             activeCall = null;
             if (error != null)
             {

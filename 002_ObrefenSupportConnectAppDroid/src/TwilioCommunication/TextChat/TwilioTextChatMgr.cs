@@ -280,9 +280,8 @@ namespace Obrefen.Support.ConnectApp.Droid.TwilioCommunication.TextChat
                 BotPrefix = string.Empty;
 
             }
-            catch (System.Exception e)
+            catch (System.Exception)
             {
-                var message = e.Message;
             }
         }
 

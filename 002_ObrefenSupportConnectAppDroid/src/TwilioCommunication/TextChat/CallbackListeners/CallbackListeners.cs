@@ -1,7 +1,6 @@
 using System;
 using Autofac;
 using Com.Twilio.Chat;
-using Newtonsoft.Json;
 using Xamarin.Forms;
 using Obrefen.Support.ConnectApp.Interface;
 using Obrefen.Support.ConnectApp.Models;
@@ -111,7 +110,6 @@ namespace Obrefen.Support.ConnectApp.Droid.TwilioCommunication.TextChat.Callback
         {
             base.OnError(errorInfo);
             twilioTextChatMgr.TwilioMessage.OnError(OperationStatus.MessageDeliveryFailed, "Message Couldn't be delivered. ErrorCode:" + errorInfo?.Code);
-            string json = JsonConvert.SerializeObject(errorInfo, Formatting.Indented);
         }
 
         public override void OnSuccess(Com.Twilio.Chat.Message result)
