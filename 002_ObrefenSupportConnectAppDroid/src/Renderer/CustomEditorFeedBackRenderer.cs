@@ -30,10 +30,10 @@ namespace Obrefen.Support.ConnectApp.Droid.Renderer
                 // colour keeps anything from being drawn behind the text.
                 Control.Background = null;
                 Control.SetBackgroundColor(Android.Graphics.Color.Transparent);
-                var LayoutParams = new Android.Views.ViewGroup.MarginLayoutParams(this.Control.LayoutParameters);
-                LayoutParams.SetMargins(0, 0, 0, 0);
-                this.LayoutParameters = LayoutParams;
-                this.Control.LayoutParameters = LayoutParams;
+                var layoutParams = new Android.Views.ViewGroup.MarginLayoutParams(this.Control.LayoutParameters);
+                layoutParams.SetMargins(0, 0, 0, 0);
+                this.LayoutParameters = layoutParams;
+                this.Control.LayoutParameters = layoutParams;
                 this.Control.SetPadding(0, 0, 0, 0);
                 this.SetPadding(0, 0, 0, 0);
                 var editText = base.Control;

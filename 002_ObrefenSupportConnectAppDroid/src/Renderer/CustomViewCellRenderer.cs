@@ -36,8 +36,8 @@ namespace Obrefen.Support.ConnectApp.Droid.Renderer
                 _selected = !_selected;
                 if (_selected == true)
                 {
-                    var nsender = sender as CustomViewCell;
-                    _cellCore.SetBackgroundColor(nsender.SelectedItemBackgroundColor.ToAndroid());
+                    var cell = sender as CustomViewCell;
+                    _cellCore.SetBackgroundColor(cell.SelectedItemBackgroundColor.ToAndroid());
                 }
                 else
                 {

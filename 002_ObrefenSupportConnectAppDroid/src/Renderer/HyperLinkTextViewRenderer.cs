@@ -79,17 +79,15 @@ namespace Obrefen.Support.ConnectApp.Droid.Renderer
                     tv.SetPadding(5, 10, 15, 10);
                     SpannableString ss = new SpannableString(actionUrl);
 
-                    Color mblue = Color.FromHex("#196DC8");
-                    Color mpurple = Color.FromHex("#800080");
-                    var blue = mblue.ToAndroid();
-                    var purple = mpurple.ToAndroid();
+                    var blue = Color.FromHex("#196DC8").ToAndroid();
+                    var purple = Color.FromHex("#800080").ToAndroid();
 
-                    var foregroundColorSpanBlue = new ForegroundColorSpan(blue);
+                    var foregroundColorSpan = new ForegroundColorSpan(blue);
                     // Articles already flagged as clicked are drawn purple when the cell is
                     // rebuilt, so the visited state survives a redraw.
                     if (msg.articalListActions[i].IsClicked)
                     {
-                        foregroundColorSpanBlue = new ForegroundColorSpan(purple);
+                        foregroundColorSpan = new ForegroundColorSpan(purple);
                     }
 
                     // Without LinkMovementMethod the ClickableSpan receives no touch events.
@@ -97,7 +95,7 @@ namespace Obrefen.Support.ConnectApp.Droid.Renderer
                     // The span covers the whole title, so a tap anywhere on the text opens the
                     // article.
                     ss.SetSpan(new CustomClickableSpan(this), 0, ss.Length(), SpanTypes.InclusiveInclusive);
-                    ss.SetSpan(foregroundColorSpanBlue, 0, ss.Length(), SpanTypes.InclusiveInclusive);
+                    ss.SetSpan(foregroundColorSpan, 0, ss.Length(), SpanTypes.InclusiveInclusive);
                     tv.TextFormatted = ss;
                     tv.LayoutParameters = layoutParams;
                     tv.SetBackgroundColor(Color.White.ToAndroid());
@@ -139,18 +137,17 @@ namespace Obrefen.Support.ConnectApp.Droid.Renderer
                 var msg = textMsgVm.AgentResponse as HyperLinkArticalMessageResponse;
                 // Articles are matched by title, so with two equal titles only the first one is
                 // opened and marked.
-                var arcticleAction = msg.articalListActions.Find(x => x.documentShortTitle == url);
-                if (arcticleAction!=null)
+                var articleAction = msg.articalListActions.Find(x => x.documentShortTitle == url);
+                if (articleAction!=null)
                 {
                     // The flag is set before navigation so that a rebuilt cell draws this article
                     // purple.
-                    arcticleAction.IsClicked = true;
-                    textMsgVm?.Execute(arcticleAction.documentUrl);
-                    textMsgVm?.ChatPageViewModel.RegisterCoveoArticleClick(arcticleAction);
-                    textMsgVm?.ChatPageViewModel.RegisterCoveoArticleView(arcticleAction);
+                    articleAction.IsClicked = true;
+                    textMsgVm?.Execute(articleAction.documentUrl);
+                    textMsgVm?.ChatPageViewModel.RegisterCoveoArticleClick(articleAction);
+                    textMsgVm?.ChatPageViewModel.RegisterCoveoArticleView(articleAction);
                 }
-                Color mpurple = Color.FromHex("#800080");
-                var purple = mpurple.ToAndroid();
+                var purple = Color.FromHex("#800080").ToAndroid();
                 var foregroundColorSpanPurple = new ForegroundColorSpan(purple);
                 var spannable = ((TextView)widget).TextFormatted as SpannableString;
                 // The purple span is added on top of the existing colour span so the link changes

@@ -98,7 +98,7 @@ namespace Obrefen.Support.ConnectApp.Droid.Renderer
                             int indexStart = text.IndexOf(url, start, StringComparison.InvariantCultureIgnoreCase);
                             int indexEnd = indexStart + url.Length;
                             spannableString.SetSpan(new UnderlineSpan(), indexStart, indexEnd, SpanTypes.ExclusiveExclusive);
-                            spannableString.SetSpan(new CustomeClickableSpan(this), indexStart, indexEnd, SpanTypes.ExclusiveExclusive);
+                            spannableString.SetSpan(new InMessageClickableSpan(this), indexStart, indexEnd, SpanTypes.ExclusiveExclusive);
                             spannableString.SetSpan(new ForegroundColorSpan(global::Android.Graphics.Color.Blue), indexStart, indexEnd, SpanTypes.ExclusiveExclusive);
                             start = indexStart + 1;
                         }
@@ -210,11 +210,11 @@ namespace Obrefen.Support.ConnectApp.Droid.Renderer
             // if one of the dynamic buttons are clicked
             TextButtonMessageResponse adaptiveCardResponse = message.AgentResponse as TextButtonMessageResponse;
             Button btn = (Button)sender;
-            ResponseButton b = ((TextButtonMessageResponse)message.AgentResponse).Buttons.Find(obj => obj.Action.ActionLabel == btn.Text);
-            if (b != null)
+            ResponseButton clickedButton = adaptiveCardResponse.Buttons.Find(obj => obj.Action.ActionLabel == btn.Text);
+            if (clickedButton != null)
             {
                 // send the message
-                chatPageViewModel.SendMessage(b.Action.ActionToResponse);
+                chatPageViewModel.SendMessage(clickedButton.Action.ActionToResponse);
                 //make the button clicked
                 foreach (ResponseButton aButton in adaptiveCardResponse.Buttons)
                 {
@@ -225,10 +225,10 @@ namespace Obrefen.Support.ConnectApp.Droid.Renderer
             else
             {
                 // this is for ActivitySupportedCards in which button titles contain the agent response as either string or hyperlink
-                b = ((TextButtonMessageResponse)message.AgentResponse).Buttons.Find(obj => obj.Action.ActionLabel.Contains(btn.Text));
-                if(b != null)
+                clickedButton = adaptiveCardResponse.Buttons.Find(obj => obj.Action.ActionLabel.Contains(btn.Text));
+                if(clickedButton != null)
                 {
-                    message?.Execute(ReturnHyperLinkOrPlainText(b.Action.ActionToResponse, true));
+                    message?.Execute(ReturnHyperLinkOrPlainText(clickedButton.Action.ActionToResponse, true));
                 }
             }
         }
@@ -264,12 +264,12 @@ namespace Obrefen.Support.ConnectApp.Droid.Renderer
     }
 
 
-    class CustomeClickableSpan : ClickableSpan
+    class InMessageClickableSpan : ClickableSpan
     {
         InMessageRenderer inMessageRenderer;
         ChatMessage message;
 
-        public CustomeClickableSpan(InMessageRenderer inMessage)
+        public InMessageClickableSpan(InMessageRenderer inMessage)
         {
             inMessageRenderer = inMessage;
             message = inMessage.TextMsgVm;

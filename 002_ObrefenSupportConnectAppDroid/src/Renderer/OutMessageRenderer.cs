@@ -76,7 +76,7 @@ namespace Obrefen.Support.ConnectApp.Droid.Renderer
                         spannableString.SetSpan(new UnderlineSpan(), indexStart, indexEnd, SpanTypes.ExclusiveExclusive);
                         // Only the clickable span is InclusiveExclusive; the others do not extend
                         // if text is inserted at their start.
-                        spannableString.SetSpan(new OutMessaageClickableSpan(this), indexStart, indexEnd, SpanTypes.InclusiveExclusive);
+                        spannableString.SetSpan(new OutMessageClickableSpan(this), indexStart, indexEnd, SpanTypes.InclusiveExclusive);
                         spannableString.SetSpan(new ForegroundColorSpan(global::Android.Graphics.Color.Blue), indexStart, indexEnd, SpanTypes.ExclusiveExclusive);
                         start = indexStart + 1;
                     }
@@ -129,12 +129,12 @@ namespace Obrefen.Support.ConnectApp.Droid.Renderer
         }
     }
 
-    class OutMessaageClickableSpan : ClickableSpan
+    class OutMessageClickableSpan : ClickableSpan
     {
         OutMessageRenderer outMessageRenderer;
         ChatMessage message;
 
-        public OutMessaageClickableSpan(OutMessageRenderer outMessage)
+        public OutMessageClickableSpan(OutMessageRenderer outMessage)
         {
             outMessageRenderer = outMessage;
             message = outMessage.TextMsgVm;
