@@ -286,13 +286,6 @@ namespace Obrefen.Support.ConnectApp.Message
                             ChatPageViewModel.ShouldDisplayAttachment = true;
                             OnMessageRecived(messageResponse);
                         }
-                        if (!HelperApi.IsValidJson(message))
-                        {
-                            string json = "{\"payload\":{\"type\":\"text_msg\",\"actions\":[[{\"actionType\":\"text\",\"actionToResponse\":" + JsonString(message) + ",\"actionLabel\":" + JsonString(message) + "}]]},\"from\":\"Obrefen Live Agent\",\"botPrefix\":\"\",\"showProductName\":\"false\"}";
-                            messageResponse = JsonConvert.DeserializeObject<MessageResponse>(json);
-                            OnMessageRecived(messageResponse);
-                            twilioTextChat.SetBotPrefix(messageResponse.BotPrefix);
-                        }
                     }
                     else if (!HelperApi.IsValidJson(message))
                     {
