@@ -110,11 +110,9 @@ namespace Obrefen.Support.ConnectApp.Droid.Renderer
 
         class CustomClickableSpan : ClickableSpan
         {
-            HyperLinkTextViewRenderer hyperLinkTextViewRenderer;
             ChatMessage textMsgVm;
             public CustomClickableSpan(HyperLinkTextViewRenderer hyperLinkTextViewRenderer)
             {
-                this.hyperLinkTextViewRenderer = hyperLinkTextViewRenderer;
                 textMsgVm = hyperLinkTextViewRenderer.textMsgVm;
             }
 

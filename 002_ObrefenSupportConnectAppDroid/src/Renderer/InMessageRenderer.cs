@@ -266,12 +266,10 @@ namespace Obrefen.Support.ConnectApp.Droid.Renderer
 
     class InMessageClickableSpan : ClickableSpan
     {
-        InMessageRenderer inMessageRenderer;
         ChatMessage message;
 
         public InMessageClickableSpan(InMessageRenderer inMessage)
         {
-            inMessageRenderer = inMessage;
             message = inMessage.TextMsgVm;
         }
 

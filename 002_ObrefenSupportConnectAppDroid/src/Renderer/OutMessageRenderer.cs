@@ -131,12 +131,10 @@ namespace Obrefen.Support.ConnectApp.Droid.Renderer
 
     class OutMessageClickableSpan : ClickableSpan
     {
-        OutMessageRenderer outMessageRenderer;
         ChatMessage message;
 
         public OutMessageClickableSpan(OutMessageRenderer outMessage)
         {
-            outMessageRenderer = outMessage;
             message = outMessage.TextMsgVm;
         }
 

@@ -21,14 +21,12 @@ namespace Obrefen.Support.ConnectApp.Droid.Renderer
     {
         private ChatPageViewModel chatpageViewModel;
         private TextView textView;
-        private Cell itemData;
 
         protected override Android.Views.View GetCellCore(Cell item, Android.Views.View convertView, ViewGroup parent, Android.Content.Context context)
         {
             LayoutInflater inflater = (LayoutInflater)Forms.Context.GetSystemService(Android.Content.Context.LayoutInflaterService);
 
-            // Only the last cell built is kept here; a tap is handed the item of its own row.
-            itemData = item;
+            // A tap is handed the message of its own row.
             var messageData = item.BindingContext as ChatMessage;
 
             if (messageData != null)
